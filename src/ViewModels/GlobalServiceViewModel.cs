@@ -1,0 +1,14 @@
+using GalaSoft.MvvmLight;
+using SydeLix.MultiFamily.Models;
+using SydeLix.MultiFamily.Service;
+using SydeLix.MultiFamily.ViewModels;
+using static SydeLix.MultiFamily.Enums;
+
+namespace SydeLix.MultiFamily.ViewModels
+{
+    public class GlobalServiceViewModel : BaseViewModel
+    {
+
+
+    }
+}

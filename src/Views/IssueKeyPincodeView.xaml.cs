@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace SydeLix.MultiFamily.Views
+{
+    /// <summary>
+    /// IssueKeyPincodeView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class IssueKeyPincodeView : UserControl
+    {
+        public IssueKeyPincodeView()
+        {
+            InitializeComponent();
+        }
+    }
+}
