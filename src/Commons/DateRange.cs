@@ -2,6 +2,14 @@ using System;
 
 namespace SydeLix.MultiFamily.Commons
 {
+    public interface IRange<T>
+    {
+        T Start { get; }
+        T End { get; }
+        bool Includes(T value);
+        bool Includes(IRange<T> range);
+    }
+
     public class DateRange : IRange<DateTime>
     {
         public DateRange(DateTime start, DateTime end)

@@ -1,6 +1,5 @@
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
-using SydeLix.MultiFamily.Utils;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,12 @@ using System.Linq;
 
 namespace SydeLix.MultiFamily.LocalServer
 {
+    /// <summary>
+    /// The PMS link's commands: KZ card read, KD card delete, KR card issue, KM mobile key,
+    /// KP PIN code, RE reservation search, LA link alive, ER an unknown command.
+    /// </summary>
+    enum FidelioCommand { KZ, KD, KR, KM, KP, RE, LA, ER }
+
     class FidelioParser
     {
         private const string STX = "\x02";

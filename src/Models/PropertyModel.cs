@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using GalaSoft.MvvmLight;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Models.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Properties;
 using Newtonsoft.Json;
 
@@ -180,6 +180,17 @@ namespace SydeLix.MultiFamily.Models
             get
             {
                 var ids = new string[] { "7070453161429e6e15a033f1ca473d6d975964a6", "3b934ca7fe378a897969617c9653eac08ce7b111" };
+                return ids.FirstOrDefault(id => id == HotelId) != null;
+            }
+        }
+
+        [JsonIgnore]
+        public bool IsZaltavexForestTrip
+        {
+            get
+            {
+                // No hotel id of this site is known yet.
+                var ids = new string[] { };
                 return ids.FirstOrDefault(id => id == HotelId) != null;
             }
         }

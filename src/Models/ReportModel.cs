@@ -889,10 +889,10 @@ namespace SydeLix.MultiFamily.Models
         /// <returns></returns>
         private string GetRoleDisplay(string value)
         {
-            // An unknown code is expected to come back as RoleType.None, and in that case the raw
+            // An unknown code is expected to come back as RoleType.NONE, and in that case the raw
             // text is returned as it is.
-            Enums.RoleType role = value == null ? Enums.RoleType.None : value.GetEnum<Enums.RoleType>(true);
-            return role == Enums.RoleType.None ? value : role.ToDisplay();
+            Enums.RoleType role = value == null ? Enums.RoleType.NONE : value.GetEnum<Enums.RoleType>(true);
+            return role == Enums.RoleType.NONE ? value : role.ToDisplay();
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Database;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
-using SydeLix.MultiFamily.Utilities;
 using PhoneNumbers;
 using NodaTime.TimeZones;
 using System;

@@ -1,6 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using IssueKeyTimeType = SydeLix.MultiFamily.Commons.Enums.IssueKeyTimeType;
+using IssueKeyTimeType = Enums.IssueKeyTimeType;
 
 namespace SydeLix.MultiFamily.Service
 {

@@ -1,5 +1,4 @@
 using SydeLix.MultiFamily.Database;
-using SydeLix.MultiFamily.IntercomModel.DatabaseFormat;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -763,7 +763,7 @@ namespace SydeLix.MultiFamily.Service
 
             }
 
-            L.Debug(L.T.API, "building add Response Error code : " + response.Content!);
+            L.Debug(L.T.API, "building add Response Error code : " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -783,7 +783,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, null);
             }
 
-            L.Debug(L.T.API, "building add Response Error code :  " + response.Content!);
+            L.Debug(L.T.API, "building add Response Error code :  " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -980,7 +980,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, null);
             }
 
-            L.Debug(L.T.API, "RequestRoomDelete Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestRoomDelete Error code : " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -1081,7 +1081,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, null);
             }
 
-            L.Debug(L.T.API, "RequestKeyTagDelete Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestKeyTagDelete Error code : " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -1182,7 +1182,7 @@ namespace SydeLix.MultiFamily.Service
 
             return (false, GetErrorCode(response!));
         }
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffMasterCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffMasterCard(string hotelId,
             string permissionId, DateTime start, DateTime end, bool IsNew)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_MASTER, true, "hotelId", hotelId);
@@ -1203,7 +1203,7 @@ namespace SydeLix.MultiFamily.Service
             return (false, default);
         }
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffOpeningCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffOpeningCard(string hotelId,
             string permissionId, DateTime start, DateTime end, bool IsNew)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_OPENING, true, "hotelId", hotelId);
@@ -1223,7 +1223,7 @@ namespace SydeLix.MultiFamily.Service
             return (false, default);
         }
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffBuildingCard(string hotelId, RequestStaffCard staff)
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffBuildingCard(string hotelId, RequestStaffCard staff)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_BUILDING, true, "hotelId", hotelId);
 
@@ -1240,7 +1240,7 @@ namespace SydeLix.MultiFamily.Service
             return (false, default);
         }
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffFloorCard(string hotelId, RequestStaffCard staff)
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffFloorCard(string hotelId, RequestStaffCard staff)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_FLOOR, true, "hotelId", hotelId);
 
@@ -1257,7 +1257,7 @@ namespace SydeLix.MultiFamily.Service
             return (false, default);
         }
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffCleanDone(string hotelId, RequestStaffCard staff)
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffCleanDone(string hotelId, RequestStaffCard staff)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_CLEAN_DONE, true, "hotelId", hotelId);
 
@@ -1273,7 +1273,7 @@ namespace SydeLix.MultiFamily.Service
 
             return (false, default);
         }
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffBleCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffBleCard(string hotelId,
             string permissionId, DateTime start, DateTime end, bool IsNew)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_BLE, true, "hotelId", hotelId);
@@ -1293,7 +1293,7 @@ namespace SydeLix.MultiFamily.Service
             return (false, default);
         }
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffInitCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffInitCard(string hotelId,
             string permissionId, DateTime start, DateTime end, bool IsNew)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_RESET, true, "hotelId", hotelId);
@@ -1313,7 +1313,7 @@ namespace SydeLix.MultiFamily.Service
         }
 
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffDeletePinCodeCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffDeletePinCodeCard(string hotelId,
             string permissionId, DateTime start, DateTime end)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_DELETE_PIN_CODE, true, "hotelId", hotelId);
@@ -1335,7 +1335,7 @@ namespace SydeLix.MultiFamily.Service
         }
 
 
-        internal async Task<(bool, StaffKeyModel?)> RequestStaffPinCodeLockClearCard(string hotelId,
+        internal async Task<(bool status, StaffKeyModel? data)> RequestStaffPinCodeLockClearCard(string hotelId,
             string permissionId, DateTime start, DateTime end)
         {
             var request = CreateRequest(Method.Post, STAFFKEY_PINCODE_LOCK_CLEAR, true, "hotelId", hotelId);
@@ -1385,7 +1385,7 @@ namespace SydeLix.MultiFamily.Service
         /// Lists bookings, narrowed by the optional time range, building and room.
         /// </summary>
         internal async Task<(bool, List<BookingModel>?)> RequestGetBooking(string hotelId,
-            DateTime? start, DateTime? end, string buildingId = "", string roomId = "")
+            DateTime? start = null, DateTime? end = null, string buildingId = "", string roomId = "")
         {
             var request = CreateRequest(Method.Get, BOOKINGS, true, "hotelId", hotelId);
 
@@ -1547,7 +1547,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestMobileKeyDelete Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestMobileKeyDelete Error code : " + response?.Content);
 
             return false;
         }
@@ -1569,7 +1569,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json);
             }
 
-            L.Debug(L.T.API, "RequestGuestCard Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestGuestCard Error code : " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -1593,7 +1593,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json);
             }
 
-            L.Debug(L.T.API, "RequestGuestCardEdit Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestGuestCardEdit Error code : " + response?.Content);
 
             return (false, null);
         }
@@ -1611,7 +1611,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestGuestCardDelete Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestGuestCardDelete Error code : " + response?.Content);
 
             return false;
         }
@@ -1633,7 +1633,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json);
             }
 
-            L.Debug(L.T.API, "RequestPincodeIssue Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestPincodeIssue Error code : " + response?.Content);
 
             return (false, GetErrorCode(response!));
         }
@@ -1653,7 +1653,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestPincodeEdit Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestPincodeEdit Error code : " + response?.Content);
 
             return false;
         }
@@ -1672,7 +1672,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestSMS Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestSMS Error code : " + response?.Content);
 
             return false;
         }
@@ -1692,7 +1692,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestNotifyMobileKey Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestNotifyMobileKey Error code : " + response?.Content);
 
             return false;
         }
@@ -1716,14 +1716,14 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestNotifyPinCode Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestNotifyPinCode Error code : " + response?.Content);
 
             return false;
         }
         #endregion
 
         #region API DOORLOCK
-        internal async Task<(bool, List<DoorLockModel>?)> RequestDoorlock(string hotelId, string? buildingId = null)
+        internal async Task<(bool status, List<DoorLockModel>? data)> RequestDoorlock(string hotelId, string? buildingId = null)
         {
             var request = CreateRequest(Method.Get, DOORLOCK, true, "hotelId", hotelId);
 
@@ -1768,13 +1768,13 @@ namespace SydeLix.MultiFamily.Service
                 return (true, (json));
             }
 
-            L.Debug(L.T.API, "RequestStaffMobileKey Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestStaffMobileKey Error code : " + response?.Content);
             return (false, null);
         }
         #endregion
 
         #region API Common Doors
-        internal async Task<(bool, List<CommonDoorModel>?)> RequestCommonDoors(string hotelId)
+        internal async Task<(bool status, List<CommonDoorModel>? data)> RequestCommonDoors(string hotelId)
         {
 
             var request = CreateRequest(Method.Get, CommonDoor, true, "hotelId", hotelId);
@@ -1787,7 +1787,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json);
             }
 
-            L.Debug(L.T.API, "RequestStaffMobileKey Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestStaffMobileKey Error code : " + response?.Content);
 
             return (false, default);
         }
@@ -1809,7 +1809,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, JsonDeserialize<ResponseTenantProhibit>(response.Content));
             }
 
-            L.Debug(L.T.API, "RequestTenantProhibitCard Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestTenantProhibitCard Error code : " + response?.Content);
 
             return (false, default);
         }
@@ -1874,7 +1874,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, JsonDeserialize<ResponseItem<ResponseTenantProhibit>>(response.Content));
             }
 
-            L.Debug(L.T.API, "GetTenantProhibitCard Error code : " + response.Content!);
+            L.Debug(L.T.API, "GetTenantProhibitCard Error code : " + response?.Content);
 
             return (false, default);
         }
@@ -1899,13 +1899,13 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json);
             }
 
-            L.Debug(L.T.API, "RequestBuildingType Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestBuildingType Error code : " + response?.Content);
 
             return (false, default);
         }
 
         internal async Task<bool> RequestAssign(string hotelId, string bookingId,
-            List<string> commonDoors, List<string> rooms)
+            List<string> commonDoors, List<string> rooms = null)
         {
             var request = CreateRequest(Method.Post, ASSIGN, true, "hotelId", hotelId, "bookingId", bookingId);
 
@@ -1920,7 +1920,7 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             }
 
-            L.Debug(L.T.API, "RequestAssign Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestAssign Error code : " + response?.Content);
 
             return false;
         }
@@ -1930,7 +1930,7 @@ namespace SydeLix.MultiFamily.Service
         /// Fetches the first report page, then every following page, and returns them joined. Item3
         /// holds the token from the first page only.
         /// </summary>
-        internal async Task<(bool, List<ReportModel>?, string?)> RequestReport(string hotelId, string type)
+        internal async Task<(bool result, List<ReportModel>? reportList, string? nextToken)> RequestReport(string hotelId, string type)
         {
             var result = await RequestReport(hotelId, type, null);
 
@@ -1981,7 +1981,7 @@ namespace SydeLix.MultiFamily.Service
                 return (true, json.Items, json.NextToken);
             }
 
-            L.Debug(L.T.API, "RequestReport Error code : " + response.Content!);
+            L.Debug(L.T.API, "RequestReport Error code : " + response?.Content);
 
             return (false, null, null);
         }

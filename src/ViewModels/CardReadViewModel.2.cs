@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Models;
-using Enums;
+using static Enums;
 using SydeLix.MultiFamily.Card;
 using Command;
 using SydeLix.MultiFamily.Networks.API;

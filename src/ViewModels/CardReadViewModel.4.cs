@@ -4,13 +4,12 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Card;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Extensions;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Service;
 using Serilog;
 using System.Windows;
-using static SydeLix.MultiFamily.Enums;
+using static Enums;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

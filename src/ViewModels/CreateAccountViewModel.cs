@@ -3,12 +3,11 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Extensions;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Service;
 using System;
 using System.Windows.Input;
-using static SydeLix.MultiFamily.Enums;
+using static Enums;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

@@ -8,7 +8,7 @@ using CommonServiceLocator;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;

@@ -1,4 +1,3 @@
-using SydeLix.MultiFamily.Extensions;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
 using GalaSoft.MvvmLight;
@@ -8,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using static SydeLix.MultiFamily.Enums;
+using static Enums;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

@@ -512,12 +512,12 @@ namespace SydeLix.MultiFamily.ViewModels
                         var response = await ServerManager.GetInstance().RequestDoorlock(this.CurrentProperty.HotelId);
                         // When the lock query does not report success, nothing is removed and no
                         // message is shown.
-                        if (response.success)
+                        if (response.status)
                         {
                             // A shared door counts as in use only when a lock of type "commonroom"
                             // points at its Id with status "installed"; any such lock blocks
                             // removal.
-                            if (response.doorlocks.Any(o => o.Type == "commonroom" && o.RefId == model.Id && o.Status == "installed"))
+                            if (response.data.Any(o => o.Type == "commonroom" && o.RefId == model.Id && o.Status == "installed"))
                             {
                                 PopupManager.Instance.ShowMessage(Resources.CommonDoorDeleteRejection);
                             }

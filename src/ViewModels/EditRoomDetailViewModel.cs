@@ -272,7 +272,7 @@ namespace SydeLix.MultiFamily.ViewModels
             try
             {
                 this.IsBusy = true;
-                Commons.L.Debug(Commons.L.T.LS, $"ButtonModify : {args}");
+                L.Debug(L.T.LS, $"ButtonModify : {args}");
                 this.IsErrorName = false;
                 if (_CurrentRoom.Name != this.HouseName && !string.IsNullOrWhiteSpace(this.HouseName))
                 {

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models.Network;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;

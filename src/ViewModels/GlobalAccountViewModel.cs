@@ -162,7 +162,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
             catch (Exception e)
             {
-                Commons.L.Error(L.T.APP, e.ToString());
+                L.Error(L.T.APP, e.ToString());
                 PopupManagerInstance.ShowError();
             }
             finally
@@ -265,7 +265,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
             catch (Exception e)
             {
-                Commons.L.Error(L.T.APP, e.ToString());
+                L.Error(L.T.APP, e.ToString());
                 PopupManagerInstance.ShowError();
             }
             finally
@@ -322,7 +322,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
             catch (Exception e)
             {
-                Commons.L.Error(L.T.APP, e.ToString());
+                L.Error(L.T.APP, e.ToString());
 
                 PopupManagerInstance.ShowError();
             }
@@ -373,7 +373,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
             catch (Exception e)
             {
-                Commons.L.Error(L.T.APP, e.ToString());
+                L.Error(L.T.APP, e.ToString());
                 PopupManagerInstance.ShowError();
             }
             finally
@@ -439,7 +439,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
             catch (Exception e)
             {
-                Commons.L.Error(L.T.APP, e.ToString());
+                L.Error(L.T.APP, e.ToString());
                 PopupManagerInstance.ShowError();
             }
             finally

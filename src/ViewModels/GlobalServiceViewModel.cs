@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Service;
 using SydeLix.MultiFamily.ViewModels;
-using static SydeLix.MultiFamily.Enums;
+using static Enums;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;

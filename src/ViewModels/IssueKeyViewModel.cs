@@ -1084,8 +1084,8 @@ namespace SydeLix.MultiFamily.ViewModels
                 var checkOut = FidelioParser.GetTime(message.GetGuestDepartureDate());
 
                 var ret = await ServerManager.GetInstance().RequestGetBooking(findRoom.HotelId, 
-                    checkIn: checkIn, 
-                    checkOut: checkOut, 
+                    start: checkIn, 
+                    end: checkOut, 
                     buildingId: findRoom.BuildingId, 
                     roomId: findRoom.Id);
 

@@ -1,6 +1,6 @@
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Database;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Helper;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;

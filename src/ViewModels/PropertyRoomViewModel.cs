@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
-using Enums = SydeLix.MultiFamily.Commons.Enums;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using SydeLix.Extension;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Models.Manager;
 using SydeLix.MultiFamily.Properties;
@@ -117,7 +117,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 var reportResponse = await ServerManager.GetInstance().RequestReport(BindingSvc.CurrentProperty.HotelId, "user_mobilekey");
                 if (reportResponse.result)
                 {
-                    var reportList = reportResponse.response.ToObservableCollection();
+                    var reportList = reportResponse.reportList.ToObservableCollection();
                     CreateCVS(reportList);
 
                     // Search banners are hidden after reload even if SearchText is still set.

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Command;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;

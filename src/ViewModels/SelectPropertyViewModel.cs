@@ -1,6 +1,6 @@
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Context;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.MVC;
 using SydeLix.MultiFamily.Networking;

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight.Command;
 using SydeLix.MultiFamily.Card;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;

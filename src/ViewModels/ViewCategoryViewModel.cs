@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Services;
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Enums;
+using static Enums;
 
 namespace SydeLix.MultiFamily.Views
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Input;
-using SydeLix.MultiFamily.Extensions;
 using Serilog;
 
 namespace SydeLix.MultiFamily.Windows
