@@ -36,6 +36,8 @@ namespace SydeLix.MultiFamily.Tests
             Assert.Equal(Enums.RoleType.NONE, "owner".GetEnum<Enums.RoleType>());
             Assert.Equal("manager_mobilekey", Enums.RoleType.MANAGER_MOBILEKEY.GetDescription());
             Assert.Equal("NONE", Enums.RoleType.NONE.GetDescription());
+            Assert.Equal(Properties.Resources.Admin, Enums.RoleType.MASTER.ToDisplay());
+            Assert.False(string.IsNullOrEmpty(Enums.RoleType.MASTER.ToDisplay()));
         }
 
         [Fact]
