@@ -78,6 +78,8 @@ namespace SydeLix.MultiFamily.Models
             public string UserName { get; set; }
             [JsonProperty(PropertyName = "phone_number")]
             public string PhoneNumber { get; set; }
+            [JsonProperty(PropertyName = "user_email")]
+            public string UserEmail { get; set; }
         }
 
         public class MobileKey : KeyBase
@@ -88,6 +90,8 @@ namespace SydeLix.MultiFamily.Models
             public string Name { get; set; }
             [JsonProperty(PropertyName = "phone_number")]
             public string Phone { get; set; }
+            [JsonProperty(PropertyName = "user_email")]
+            public string Email { get; set; }
             [JsonProperty(PropertyName = "expired_at")]
             public DateTime? Expired { get; set; }
         }
@@ -102,6 +106,8 @@ namespace SydeLix.MultiFamily.Models
             public string UserName { get; set; }
             [JsonProperty(PropertyName = "phone_number")]
             public string Phone { get; set; }
+            [JsonProperty(PropertyName = "user_email")]
+            public string UserEmail { get; set; }
         }
     }
 

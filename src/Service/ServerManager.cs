@@ -160,14 +160,14 @@ namespace SydeLix.MultiFamily.Service
         };
 
         /// <summary>
-        /// Read from the application settings on every access rather than chosen from the
-        /// Environment constants.
+        /// The staging switch picks the Environment staging address; otherwise the BaseURL
+        /// setting (the production or default address) is used.
         /// </summary>
         private static string BASE_URL
         {
             get
             {
-                return Properties.Settings.Default.BaseURL;
+                return Properties.Settings.Default.IsStaging ? Environment.Staging : Properties.Settings.Default.BaseURL;
             }
         }
 

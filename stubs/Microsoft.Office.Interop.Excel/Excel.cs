@@ -100,6 +100,7 @@ namespace Microsoft.Office.Interop.Excel
         readonly Worksheet _sheet;
         internal ColumnIndexer(Worksheet sheet) { _sheet = sheet; }
         public dynamic this[int column] => new Range(_sheet, 1, column, int.MaxValue, column);
+        public dynamic this[int column, object missing] => this[column];
     }
 
     public class Range
