@@ -46,9 +46,11 @@ namespace SydeLix.MultiFamily
             
             if (created == false)
             {
+                // No Application exists yet in the static constructor: the message shows without an
+                // owner, and the process then ends here.
                 PopupManager.Instance.ShowMessage(SydeLix.MultiFamily.Properties.Resources.ApplicationAlreadyRunning, SydeLix.MultiFamily.Properties.Resources.NoticeTitle, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE, () =>
                 {
-                    Current.Shutdown();
+                    Environment.Exit(0);
                     return true;
                 });
             }

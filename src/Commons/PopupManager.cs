@@ -72,7 +72,9 @@ namespace SydeLix.MultiFamily.Commons
 
 
             _messageWin = new MessageWindow(title, message, popupType, boxButton);
-            _messageWin.Owner = Application.Current.MainWindow;
+            // Null while no Application exists yet (the second instance's message in App's static
+            // constructor).
+            _messageWin.Owner = Application.Current?.MainWindow;
             // Blocks until the user closes the window.
             var result = _messageWin.ShowDialog();
 
@@ -120,6 +122,15 @@ namespace SydeLix.MultiFamily.Commons
 
         internal void ShowError()
         {
+            // A call from a worker thread is handed to the application's dispatcher, where the
+            // window is created and shown.
+            var dispatcher = Application.Current.Dispatcher;
+            if (!dispatcher.CheckAccess())
+            {
+                dispatcher.Invoke(ShowError);
+                return;
+            }
+
             CloseLoading();
             var strbuilder = new System.Text.StringBuilder();
             strbuilder.Append(Properties.Resources.ErrorService);
@@ -128,24 +139,8 @@ namespace SydeLix.MultiFamily.Commons
             IsShowPopup = true;
 
             var win = new MessageWindow(Properties.Resources.Sorry, strbuilder.ToString(), Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE);
-
-            // Runs on the window's own dispatcher thread when called from elsewhere.
-            if (win.Dispatcher.CheckAccess())
-            {
-                win.ShowDialog();
-                IsShowPopup = false;
-            }
-            else
-            {
-                win.Dispatcher.Invoke(() =>
-                {
-                    win.ShowDialog();
-                    IsShowPopup = false;
-                });
-            }
-
-
-
+            win.ShowDialog();
+            IsShowPopup = false;
         }
 
         internal void ShowLoading()

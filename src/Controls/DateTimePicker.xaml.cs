@@ -25,6 +25,9 @@ namespace SydeLix.MultiFamily.Controls
         /// </summary>
         public static readonly DependencyProperty SelectedDateProperty = DependencyProperty.Register(nameof(SelectedDate), typeof(DateTime?), typeof(DateTimePicker), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnChangedSelecteDate));
 
-        private void DatePicker_SelectedDateChanged(object sender, SelectionChangedEventArgs e) => this.SelectedDate = (sender as DatePicker).SelectedDate;
+        /// <summary>
+        /// The picker holds only the date, so the time of day already chosen is kept.
+        /// </summary>
+        private void DatePicker_SelectedDateChanged(object sender, SelectionChangedEventArgs e) => this.SelectedDate = (sender as DatePicker).SelectedDate?.Date + (this.SelectedDate?.TimeOfDay ?? TimeSpan.Zero);
     }
 }

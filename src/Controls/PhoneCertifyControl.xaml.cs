@@ -203,13 +203,12 @@ namespace SydeLix.MultiFamily.Controls
                 }
                 else
                 {
-                    // A null response gives null content here, so rm and rm.Code must not be null
-                    // for the check below to run.
                     var rm = ServerManager.JsonDeserialize<ResponseMessage>(response?.Content);
 
                     // Status 422 shows as an inline number message; which one depends on
-                    // IsNeedSignUp. Every other failure shows a generic error popup.
-                    if(rm.Code.Equals("422")) 
+                    // IsNeedSignUp. Every other failure, a missing reply included, shows a
+                    // generic error popup.
+                    if(rm?.Code == "422") 
                     {
                         if(!IsNeedSignUp)
                         {

@@ -1,8 +1,6 @@
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Controls.CustomControl;
-using SydeLix.MultiFamily.Model;
 using SydeLix.MultiFamily.Models;
-using SydeLix.MultiFamily.ViewModel;
 using SydeLix.MultiFamily.Views;
 using System.Windows;
 using System.Windows.Controls;

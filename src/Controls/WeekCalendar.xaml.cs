@@ -378,13 +378,13 @@ namespace SydeLix.MultiFamily.Controls
                     // The storyboard only rotates the header arrow to 180 or 0 degrees to show
                     // direction; the sort itself is set below.
                     var rt = this.FindResource("stroyBoard_sortDesending") as Storyboard;
-                    rt.Begin();
+                    rt.Begin(this);
                 }
                 else
                 {
                     _isSortAscend = true;
                     var rt = this.FindResource("stroyBoard_sortAsending") as Storyboard;
-                    rt.Begin();
+                    rt.Begin(this);
                 }
 
                 System.Windows.Data.ListCollectionView lcv = (System.Windows.Data.ListCollectionView)Cvs;

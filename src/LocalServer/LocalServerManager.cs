@@ -222,7 +222,7 @@ namespace SydeLix.MultiFamily.LocalServer
             {
                 if (!NetworkStatusManager.Instance.IsOnline)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    OnUiThread(new Action(() =>
                     {
                         if (message.GetFidelioCommand()  == FidelioCommand.KR)
                         {
@@ -245,12 +245,12 @@ namespace SydeLix.MultiFamily.LocalServer
                 switch (message.GetFidelioCommand())
                 {
                     case FidelioCommand.KZ:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             try
                             {
                                 var vm = ServiceLocator.Current.GetInstance<CardReadViewModel>();
-                                vm.LocalCardRead(message.GetWorkStationID(), message.GetKeyCode());
+                                vm.CardProces(message.GetWorkStationID(), message.GetKeyCode());
                             }
                             catch (Exception)
                             {
@@ -266,7 +266,7 @@ namespace SydeLix.MultiFamily.LocalServer
                         }));
                         break;
                     case FidelioCommand.KD:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             if (Settings.Default.OraclePms)
                             {
@@ -282,28 +282,28 @@ namespace SydeLix.MultiFamily.LocalServer
                         }));
                         break;
                     case FidelioCommand.KR:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             var vm = ServiceLocator.Current.GetInstance<IssueKeyViewModel>();
                             vm.LocalServerIssueKey(message);
                         }));
                         break;
                     case FidelioCommand.KP:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             var vm = ServiceLocator.Current.GetInstance<IssueKeyViewModel>();
                             vm.LocalServerIssueKey(message);
                         }));
                         break;
                     case FidelioCommand.KM:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             var vm = ServiceLocator.Current.GetInstance<IssueKeyViewModel>();
                             vm.LocalServerIssueKey(message);
                         }));
                         break;
                     case FidelioCommand.RE:
-                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        OnUiThread(new Action(() =>
                         {
                             var vm = ServiceLocator.Current.GetInstance<IssueKeyViewModel>();
                             if (message.GetBookingId() == null)
@@ -324,6 +324,15 @@ namespace SydeLix.MultiFamily.LocalServer
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Queues a handler on the application's (UI) dispatcher. Kept apart from ReceiveData so
+        /// that ReceiveData itself names no WPF type.
+        /// </summary>
+        private static void OnUiThread(Action action)
+        {
+            Application.Current.Dispatcher.BeginInvoke(action);
         }
 
         private void ConnectCallback(IAsyncResult result)

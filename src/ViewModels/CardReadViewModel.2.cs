@@ -10,13 +10,10 @@ using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Models;
 using static Enums;
 using SydeLix.MultiFamily.Card;
-using Command;
-using SydeLix.MultiFamily.Networks.API;
 using GalaSoft.MvvmLight.Ioc;
 using SydeLix.MultiFamily.Service;
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Commons.Converter;
-using SydeLix.MultiFamily.Services;
 
 namespace SydeLix.MultiFamily.ViewModels
 {
@@ -43,6 +40,7 @@ namespace SydeLix.MultiFamily.ViewModels
                     {
                         // 카드 정보
                         CardInfo = new ObservableCollection<string>();
+                        _booking = null;
 
                         // 호텔 정보
                         PropertyModel hotel = SimpleIoc.Default.GetInstance<BindingDataService>().Properties.FirstOrDefault(o => o.HotelId.StartsWith(_card.HotelIdString));
@@ -114,6 +112,7 @@ namespace SydeLix.MultiFamily.ViewModels
                                     // other result, including a failed request, skips the count
                                     // line.
                                     var list = request.Item2 as List<BookingModel>;
+                                    _booking = list?.FirstOrDefault();
 
                                     if (list != null && list.Count > 0)
                                     {

@@ -4,13 +4,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
 using SydeLix.MultiFamily.Card;
-using SydeLix.MultiFamily.Util;
 using GalaSoft.MvvmLight.Ioc;
 using static SydeLix.MultiFamily.LocalServer.LocalServerManager;
 using SydeLix.MultiFamily.Service;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.LocalServer;
-using SydeLix.MultiFamily.Card.Util;
 using PhoneNumbers;
 using SydeLix.MultiFamily.Properties;
 using Serilog;
@@ -25,7 +23,7 @@ namespace SydeLix.MultiFamily.ViewModels
         /// stay details, or an ASDN/ASFAIL status naming the first lookup that failed. async void,
         /// so an exception thrown after the await is not observed by any caller.
         /// </summary>
-        async void CardProces(string workstationId, string keyCode)
+        internal async void CardProces(string workstationId, string keyCode)
         {
             // The message prefix depends on the PMS setting, and every reply below starts with it.
             string type = Properties.Settings.Default.OraclePms ? "KZ" : "KA";

@@ -109,6 +109,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 // Clear the previous attempt's flags so only the first failing check below shows.
                 IsErrorEmptyName = false;
                 IsErrorPassword = false;
+                IsErrorPasswordShort = false;
                 IsEmptyPass2 = false;
 
                 if (string.IsNullOrWhiteSpace(Name))
@@ -126,8 +127,6 @@ namespace SydeLix.MultiFamily.ViewModels
                     return;
                 }
 
-                // IsErrorPasswordShort is not cleared at the top of this method, so once set
-                // elsewhere it keeps blocking the commit until something resets it.
                 if (Pass == null || Pass.Length <= 0 || IsErrorPasswordShort)
                 {
                     IsErrorPasswordShort = true;

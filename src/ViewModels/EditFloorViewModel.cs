@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
+using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;

@@ -354,7 +354,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         SetDefaultCountry();
                         // Resets the time zone to the one for this machine's clock, matching on
                         // the IANA id converted from the Windows id.
-                        SelectedTimeZone = BindingSvc.TimeZones.FirstOrDefault(t => t.Code.Equals(TimeZoneConverter.TZConvert.WindowsToIana(TimeZoneInfo.Local.Id)));
+                        SelectedTimeZone = BindingSvc.TimeZones.FirstOrDefault(t => t.ZoneId.Equals(TimeZoneConverter.TZConvert.WindowsToIana(TimeZoneInfo.Local.Id)));
                     }
                     else
                     {
@@ -393,7 +393,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         Detail = string.Empty;
                         CommonDoorName = string.Empty;
                         SetDefaultCountry();
-                        SelectedTimeZone = BindingSvc.TimeZones.FirstOrDefault(t => t.Code.Equals(TimeZoneConverter.TZConvert.WindowsToIana(TimeZoneInfo.Local.Id)));
+                        SelectedTimeZone = BindingSvc.TimeZones.FirstOrDefault(t => t.ZoneId.Equals(TimeZoneConverter.TZConvert.WindowsToIana(TimeZoneInfo.Local.Id)));
                        
                     }
                     else

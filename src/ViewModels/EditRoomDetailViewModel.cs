@@ -220,7 +220,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         var server = ServerManager.GetInstance();
                         if (await server.RequestRoomEdit(_CurrentRoom.HotelId, _CurrentRoom.BuildingId, _CurrentRoom.FloorId, _CurrentRoom.Id, new RequestRoom(false)))
                         {
-                            (bool, System.Net.HttpStatusCode) del = await server.RequestKeyTagDelete(_CurrentRoom.HotelId, _CurrentRoom.BuildingId, _CurrentRoom.FloorId, _CurrentRoom.Id, _CurrentRoom.KeyTag.Id);
+                            var del = await server.RequestKeyTagDelete(_CurrentRoom.HotelId, _CurrentRoom.BuildingId, _CurrentRoom.FloorId, _CurrentRoom.Id, _CurrentRoom.KeyTag.Id);
                             if (del.Item1)
                             {
                                 this._CurrentRoom.KeyTag = null;

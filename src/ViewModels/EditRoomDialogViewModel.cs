@@ -3,7 +3,6 @@ using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;
-using SydeLix.MultiFamily.ViewModels.Base;
 using System.Linq;
 using System.Windows.Input;
 
@@ -99,7 +98,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
             // The dialog stays open when the request fails, so the user can try again after the
             // error popup.
-            var result = await ServerManager.GetInstance().RequestRoomEdit(HotelId, CurrentBuilding.Id, CurrentRoom.Id, CurrentRoom.FloorId, new RequestRoom(EditHouse));
+            var result = await ServerManager.GetInstance().RequestRoomEdit(HotelId, CurrentBuilding.Id, CurrentRoom.FloorId, CurrentRoom.Id, new RequestRoom(EditHouse));
             if (result)
             {
                 Close(true);

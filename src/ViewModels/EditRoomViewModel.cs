@@ -154,15 +154,13 @@ namespace SydeLix.MultiFamily.ViewModels {
 
                             try {
                                 IsBusy = true;
-                                // CurrentFloor.Id is passed where a building id might be expected,
-                                // and house.FloorId for the floor.
                                 var result2 = await ServerManager.GetInstance().RequestRoomDelete(
                                     BindingSvc.CurrentProperty.HotelId,
-                                    CurrentFloor.Id,
+                                    CurrentFloor.BuildingId,
                                     house.FloorId,
                                     house.Id);
                                 if (result2.Item1) {
-                                    await BindingSvc.RefreshRooms(CurrentFloor.Id, house.FloorId);
+                                    await BindingSvc.RefreshRooms(CurrentFloor.BuildingId, house.FloorId);
                                     HouseList.Remove(parse);
                                     Messenger.Default.Send(new UpdateVMMessage(CurrentFloor),
                                         NavigationPageType.HOUSE_ROOM);

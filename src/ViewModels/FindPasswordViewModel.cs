@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
 using static Enums;
-using SydeLix.MultiFamily.Models.Network;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;
 using System;

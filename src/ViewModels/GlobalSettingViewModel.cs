@@ -230,8 +230,37 @@ namespace SydeLix.MultiFamily.ViewModels
 
         private ICommand _LogUploadCommand;
         public ICommand LogUploadCommand => _LogUploadCommand ?? (_LogUploadCommand = new RelayCommand(Execute_LogUploadCommandAsync));
+        /// <summary>
+        /// Uploads every file of the log folder to the update bucket under _Log/; a storage
+        /// service that can't be reached ends in the service-error popup.
+        /// </summary>
         private async void Execute_LogUploadCommandAsync()
         {
+            IsBusy = true;
+            try
+            {
+                var cssCredential = Google.Apis.Auth.OAuth2.GoogleCredential.FromJson(sKey);
+                var storageClient = Google.Cloud.Storage.V1.StorageClient.Create(cssCredential);
+
+                foreach (var path in Directory.GetFiles(L.LogFolder))
+                {
+                    // The logger keeps today's file open, so it is read with shared access.
+                    using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    {
+                        await storageClient.UploadObjectAsync(sBucket, $"_Log/{Global.AppType}/{Environment.MachineName}/{Path.GetFileName(path)}", "text/plain", file);
+                    }
+                }
+                PopupManager.Instance.ShowMessage(Resources.LogUploadSuccess, null, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE, null);
+            }
+            catch (Exception e)
+            {
+                L.Error(L.T.APP, $"LogUpload: {e}");
+                PopupManager.Instance.ShowMessage(Resources.ErrorService, null, Enums.PopupType.WARN, Enums.PopupBoxButton.CLOSE, null);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
         #endregion
 

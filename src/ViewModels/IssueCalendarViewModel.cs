@@ -147,7 +147,8 @@ namespace SydeLix.MultiFamily.ViewModels
             {
                 Id = "FloorModel",
                 Name = Resources.FloorTotal,
-                BuildingId = SelectedBuilding.Id
+                BuildingId = SelectedBuilding.Id,
+                IsFloorTotal = true
             });
 
             // SelectedBuilding is dereferenced here without a null check, so this method needs a
@@ -566,11 +567,11 @@ namespace SydeLix.MultiFamily.ViewModels
         {
             L.Debug(L.T.LS, $"IssueCard Write : {args}");
 
-            // Single throws if no room, or more than one room, on the selected floor has this id.
-            // It also throws when SelectedFloor is null.
-            var room = SelectedFloor.Rooms.Single(it => it.Id.Equals(args));
+            // Single throws if no room, or more than one room, among the rooms shown has this id.
+            var room = Rooms.Single(it => it.Id.Equals(args));
             Messenger.Default.Send<Enums.NavigationPageType>(Enums.NavigationPageType.ISSUE_KEY);
-            Messenger.Default.Send(new UpdateVMMessage(room), Enums.NavigationPageType.ISSUE_KEY);
+            // The issue-key page reads the room with a start and an end: now until a day later.
+            Messenger.Default.Send(new UpdateVMMessage(new List<object> { room, DateTime.Now, DateTime.Now.AddDays(1) }), Enums.NavigationPageType.ISSUE_KEY);
         }
         #endregion
 

@@ -439,8 +439,6 @@ namespace SydeLix.MultiFamily.ViewModels
 			}
 		}
 
-		DateTime? BookingCheckIn;
-		DateTime? BookingCheckOut;
 		/// <summary>
 		/// Replaces the time of day with the lock's day-type offset, so every day-type check-in and
 		/// check-out lands on that same hour.
@@ -550,7 +548,7 @@ namespace SydeLix.MultiFamily.ViewModels
 					tempHCheckout = new DateTime(checkOut.Value.Year, checkOut.Value.Month, checkOut.Value.Day, checkOut.Value.Hour, 0, 0);
 				}
 				List<CalendarDateRange> checkoutBlackoutDates = new List<CalendarDateRange>();
-				checkoutRange.Add(new CalendarDateRange(DateTime.MinValue, tempHCheckin.Date.AddSeconds(-1)));
+				checkoutBlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, tempHCheckin.Date.AddSeconds(-1)));
 
 				this._hourTimeInfo = new PinCodeInfo(PincodeType.V2_HOUR, pincodeVersion, pincodeOffset, this._pinCodeExpiration, allowInfinity
 					, tempHCheckin, tempHCheckout, checkinRange, checkoutBlackoutDates);
@@ -572,7 +570,7 @@ namespace SydeLix.MultiFamily.ViewModels
 					tempHCheckout = new DateTime(checkOut.Value.Year, checkOut.Value.Month, checkOut.Value.Day, checkOut.Value.Hour, 0, 0);
 				}
 				List<CalendarDateRange> checkoutBlackoutDates = new List<CalendarDateRange>();
-				checkoutRange.Add(new CalendarDateRange(DateTime.MinValue, tempHCheckin.Date.AddSeconds(-1)));
+				checkoutBlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, tempHCheckin.Date.AddSeconds(-1)));
 
 				this._hourTimeInfo = new PinCodeInfo(PincodeType.V2_HOUR, pincodeVersion, pincodeOffset, this._pinCodeExpiration, allowInfinity
 					, tempHCheckin, tempHCheckout, checkinRange, checkoutBlackoutDates);
@@ -586,7 +584,7 @@ namespace SydeLix.MultiFamily.ViewModels
 			DateTime tempMCheckout = new DateTime(tempTemp.Year, tempTemp.Month, tempTemp.Day, tempTemp.Hour, tempTemp.Minute / 10 * 10, second: 0);
 
 			var checkoutMinBlackoutDates = new List<CalendarDateRange>();
-			checkoutRange.Add(new CalendarDateRange(DateTime.MinValue, tempMCheckin.Date.AddSeconds(-1)));
+			checkoutMinBlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, tempMCheckin.Date.AddSeconds(-1)));
 
 			this._minTimeInfo = new PinCodeInfo(PincodeType.V2_MINUTE, pincodeVersion, pincodeOffset, this._pinCodeExpiration
 				, allowInfinity, tempMCheckin, tempMCheckout, checkinRange, checkoutMinBlackoutDates);

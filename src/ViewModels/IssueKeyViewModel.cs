@@ -11,7 +11,6 @@ using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Card;
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Database;
-using SydeLix.MultiFamily.Devices;
 using SydeLix.MultiFamily.LocalServer;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
@@ -210,14 +209,14 @@ namespace SydeLix.MultiFamily.ViewModels
                             // overwritten, even when the name has changed.
                             if( string.IsNullOrWhiteSpace(room.RoomInterfaceId))
                             {
-                                string buildingIndex = property.VisualIndex;
-                                string floorIndex = building.VisualIndex;
+                                string buildingIndex = property.VisualIndex.ToString();
+                                string floorIndex = building.VisualIndex.ToString();
                                 string roomName = room.Name.Trim();
                                 // The id is the property VisualIndex, then the building
                                 // VisualIndex, then a 4-character room code. The code takes the
                                 // first 4 characters of the trimmed name and right-aligns them,
-                                // padding with '0' on the left. For example, "1" + "02" + room
-                                // "305" gives "1020305", and a room named "A1234" gives "A123".
+                                // padding with '0' on the left. For example, "1" + "2" + room
+                                // "305" gives "120305", and a room named "A1234" gives "A123".
                                 if( roomName.Length > 4)
                                 {
                                     roomName = roomName.Substring(0, 4);

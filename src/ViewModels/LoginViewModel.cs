@@ -137,9 +137,8 @@ namespace SydeLix.MultiFamily.ViewModels
                         responseError = ServerManager.JsonDeserialize<ResponseMessage>(response?.Content);
                     }
 
-                    // Checks the shared session, not this response, so a session left from an
-                    // earlier sign-in can be written again here.
-                    if (serverManager.Session != null)
+                    // Only a successful sign-in stores its session locally.
+                    if (signResult)
                     {
                         try
                         {

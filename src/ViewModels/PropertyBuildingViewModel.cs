@@ -183,6 +183,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         if (result.Item1 == true)
                         {
                             // 건물 목록 갱신
+                            await BindingSvc.RefreshBuildings(BindingSvc.CurrentProperty.HotelId);
                             CreateCvs();
                         }
                         else if (result.Item2 == "422")

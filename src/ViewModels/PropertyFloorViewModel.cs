@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Database;
-using SydeLix.MultiFamily.Helpers;
 using SydeLix.MultiFamily.MessengerClass;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;

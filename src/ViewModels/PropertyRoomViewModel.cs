@@ -1,5 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.MessengerClass;
@@ -8,8 +9,10 @@ using SydeLix.MultiFamily.Service;
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
+using SydeLix.MultiFamily.Windows;
 
 namespace SydeLix.MultiFamily.ViewModels
 {
@@ -194,6 +197,38 @@ namespace SydeLix.MultiFamily.ViewModels
                 // 다른 페이지에서 데이터 가져올 수 있도록
                 Messenger.Default.Send(Enums.NavigationPageType.EDIT_HOUSE_DETAIL);
                 Messenger.Default.Send(new UpdateVMMessage(room), Enums.NavigationPageType.EDIT_HOUSE_DETAIL);
+            }
+        }
+
+        private ICommand _rename;
+        public ICommand Rename => _rename ?? (_rename = new RelayCommand<object>(RenameExecute));
+        private async void RenameExecute(object args)
+        {
+            if (args is RoomModel room)
+            {
+                L.Debug(L.T.LS, "RenameExecute : " + room.Id);
+                try
+                {
+                    var vm = SimpleIoc.Default.GetInstance<EditRoomDialogViewModel>();
+                    vm.UpdateData(Properties.Resources.HouseModify, BindingSvc.CurrentProperty.HotelId, CurrentBuilding, room);
+                    var view = new DialogWindow(vm, withDim: false, withClose: false) { WindowStartupLocation = WindowStartupLocation.CenterScreen };
+                    view.ShowDialog();
+
+                    if (view.DialogResult == true)
+                    {
+                        IsBusy = true;
+                        await BindingSvc.RefreshRooms(CurrentBuilding.Id, CurrentFloor.Id);
+                        Messenger.Default.Send(new UpdateVMMessage(CurrentFloor), Enums.NavigationPageType.HOUSE_ROOM);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    L.Error(L.T.LS, ex.ToString());
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
             }
         }
 

@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight.Command;
-using SydeLix.Extension;
 using static Enums;
 using SydeLix.MultiFamily.Models;
-using SydeLix.MultiFamily.Models.Manager;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;
 using Microsoft.Office.Interop.Excel;

@@ -1,9 +1,6 @@
 using SydeLix.MultiFamily.Commons;
-using SydeLix.MultiFamily.Context;
 using static Enums;
 using SydeLix.MultiFamily.Models;
-using SydeLix.MultiFamily.MVC;
-using SydeLix.MultiFamily.Networking;
 using SydeLix.MultiFamily.Service;
 using SydeLix.MultiFamily.Views;
 using GalaSoft.MvvmLight.Command;

@@ -13,7 +13,6 @@ using SydeLix.MultiFamily.Card;
 using SydeLix.MultiFamily.Controls;
 using SydeLix.MultiFamily.Database;
 using SydeLix.MultiFamily.Models;
-using SydeLix.MultiFamily.Popup;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;
 

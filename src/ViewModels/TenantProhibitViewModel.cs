@@ -5,7 +5,6 @@ using static Enums;
 using SydeLix.MultiFamily.Models;
 using SydeLix.MultiFamily.Properties;
 using SydeLix.MultiFamily.Service;
-using SydeLix.MultiFamily.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

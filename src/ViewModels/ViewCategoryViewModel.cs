@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Command;
 using SydeLix.MultiFamily.Commons;
 using static Enums;
 using SydeLix.MultiFamily.Properties;
-using SydeLix.MultiFamily.Services;
 
 namespace SydeLix.MultiFamily.ViewModels
 {

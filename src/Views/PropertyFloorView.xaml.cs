@@ -1,4 +1,3 @@
-using SydeLix.MultiFamily.Tools;
 using System.Windows.Controls;
 
 namespace SydeLix.MultiFamily.Views

@@ -13,6 +13,14 @@ namespace SydeLix.MultiFamily.Views
             InitializeComponent();
         }
 
+        // A PasswordBox's text can't be bound, so each change is put in its Tag, which is bound
+        // two-way to the view model's property.
+        private void PasswordBox_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var box = (PasswordBox)sender;
+            box.Tag = box.Password;
+        }
+
         // PasswordBox 스크롤뷰 스크롤시 PasswordBox가 포커스를 잡는 상황 이슈로 인해
         // PasswordBox에 PreviewMouseWheel 이벤트를 임시 방편으로 막아둠
         // 이벤트와 관련 없는 핸들이 호출

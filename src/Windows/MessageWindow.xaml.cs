@@ -23,7 +23,7 @@ namespace SydeLix.MultiFamily.Windows
         
         public MessageWindow(string title, string message, Enums.PopupType popupType, Enums.PopupBoxButton boxButton) : this()
         {
-            Owner = Application.Current.MainWindow;
+            Owner = Application.Current?.MainWindow;
             _popupType = popupType;
             _boxButton = boxButton;
             _title = title;
