@@ -292,11 +292,10 @@ namespace SydeLix.MultiFamily.ViewModels
                     if (NetworkStatusManager.Instance.IsOnline)
                     {
                         var task = await server.RequestLogOut();
-                        // A null response also counts as a failure here, but the log line that
-                        // follows reads task.Content.
+                        // A null response also counts as a failure here.
                         if (task?.IsSuccessful != true)
                         {
-                            L.Error(L.T.APP, "logout fail " + task.Content);
+                            L.Error(L.T.APP, "logout fail " + task?.Content);
                         }
 
                         server.DestroySession();
