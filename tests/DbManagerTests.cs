@@ -69,6 +69,7 @@ namespace SydeLix.MultiFamily.Tests
             Assert.Equal(end, read.CheckOut);
             Assert.Equal("Lee", read.user.Name);
             Assert.Equal("+821011112222", read.user.Phone);
+            Assert.Equal("late", read.Desc);
 
             // A booking whose check-in falls inside the first one is refused; another room is not.
             Assert.False(await db.InsertBooking("bk-2", "b-9", start.AddHours(2), end.AddHours(5), DateTime.Now, DateTime.Now, "u-2", "r-1", "101", "Park", "", "", ""));

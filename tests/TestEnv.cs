@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using SydeLix.MultiFamily.Database;
 
+// The tests share static state (settings, the local database, the encoder's folder): one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SydeLix.MultiFamily.Tests
 {
     /// <summary>

@@ -682,9 +682,11 @@ namespace SydeLix.MultiFamily.Database
                                                                new SQLiteParameter("@checkin", checkin),
                                                                new SQLiteParameter("@checkout", checkout)
                                                            });
-                // Returning here leaves nothing written. The finally block still closes the
-                // connection.
-                if (reader != null && reader.HasRows)
+                // Returning here leaves nothing written. The reader is closed first, so it holds
+                // no lock on the database; the finally block closes the connection.
+                var clash = reader != null && reader.HasRows;
+                reader?.Close();
+                if (clash)
                 {
                     return false;
                 }
@@ -1302,6 +1304,7 @@ namespace SydeLix.MultiFamily.Database
                             Updated = DateTime.TryParse(q["updated"].ToString(), out var date1) ? date1 : default,
                             checkin_at = DateTime.TryParse(q["checkin"].ToString(), out var date2) ? date2.ToUniversalTime() : default,
                             checkout_at = DateTime.TryParse(q["checkout"].ToString(), out var date3) ? date3.ToUniversalTime() : default,
+                            Desc = q["demand"].ToString(),
                             Building = new BuildingInfo { Id = buildingId },
                             user = new User { Id = q["userid"].ToString() }
                         });

@@ -21,14 +21,14 @@ namespace SydeLix.MultiFamily.Models
         public DateTime? Expire { get; set; }
 
         /// <summary>
-        /// Whole hours left before a mobile key's exchange code expires; null when it has no
-        /// expiry or has expired.
+        /// Whole hours left before a mobile key's exchange code expires (int.MaxValue when it has
+        /// no expiry); null once it has expired.
         /// </summary>
         public int? MobileRemainHour
         {
             get
             {
-                if (Expire == null) return null;
+                if (Expire == null) return int.MaxValue;
                 var left = Expire.Value.ToUniversalTime() - DateTime.UtcNow;
                 return left > TimeSpan.Zero ? (int)Math.Ceiling(left.TotalHours) : (int?)null;
             }

@@ -343,7 +343,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         message.Append(Resources.SuccessAddProperty);
                         // Data is refreshed before navigating back so the property list already
                         // holds the new entry.
-                        await BindingSvc.RefreshData(false);
+                        await BindingSvc.RefreshData(true);
                         PopupManager.Instance.ShowMessage(message.ToString(), Resources.SuccessAddPropertyTitle, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE);
                         Messenger.Default.Send(Enums.NavigationPageType.SELECT_PROPERTY);
 
@@ -384,7 +384,7 @@ namespace SydeLix.MultiFamily.ViewModels
                         message.Append(Name);
                         message.AppendLine();
                         message.Append(Resources.SuccessEditProperty);
-                        await BindingSvc.RefreshData(false);
+                        await BindingSvc.RefreshData(true);
                         PopupManager.Instance.ShowMessage(message.ToString(), Resources.SuccessEditPropertyTitle, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE);
                         Messenger.Default.Send(Enums.NavigationPageType.SELECT_PROPERTY);
 

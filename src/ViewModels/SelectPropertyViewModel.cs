@@ -246,7 +246,7 @@ namespace SydeLix.MultiFamily.ViewModels
                             // On success the list is reloaded from the server and the view
                             // rebuilt, so the deleted building disappears without being removed
                             // locally.
-                            await BindingSvc.RefreshData(false);
+                            await BindingSvc.RefreshData(true);
                             CreateCvs();
                         }
                         else

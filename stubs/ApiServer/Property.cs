@@ -108,11 +108,14 @@ namespace ApiServer
             var name = r.Str("name").Trim();
             if (_perms.Values.Any(p => p.Phone == r.Me.Phone && _hotels[p.HotelId].Name == name))
                 throw new ApiError(409, "a property with this name exists");
+            var id = NewId();
             var h = new Hotel
             {
-                Id = NewId(), Name = name, Country = r.Str("country_code", false), Timezone = r.Str("timezone", false),
+                Id = id, Name = name, Country = r.Str("country_code", false), Timezone = r.Str("timezone", false),
                 Address = r.Str("address", false) ?? "", Created = Now, Updated = Now,
-                Password = ((uint)_random.Next(1, int.MaxValue) ^ ((uint)_random.Next(0, 0x8000) << 17)).ToString("X8"),
+                // Cards carry it as their hotel number; the client finds a card's property by the
+                // hotel id starting with it.
+                Password = id.Substring(0, 8).ToUpperInvariant(),
             };
             _hotels[h.Id] = h;
             r.Hotel = h;
