@@ -52,7 +52,7 @@ namespace SydeLix.MultiFamily.Tests
         static readonly Random _random = new Random();
 
         /// <summary>A fresh Korean mobile number in the E.164 digits the view models send.</summary>
-        public static string NewPhone() => "8210" + _random.Next(10000000, 99999999);
+        public static string NewPhone() => "8210" + _random.Next(20000000, 49999999); // 010-2xxx..4xxx: valid mobile numbers
 
         /// <summary>The last SMS the stand-in sent to this number.</summary>
         public static string LastSms(string phone) => Server.Outbox.Last(m => m.Key == phone).Value;

@@ -95,7 +95,7 @@ namespace SydeLix.MultiFamily.Tests
             vm.AddCommand.Execute(null);
             vm.ExitCommand.Execute(null);
             Assert.Equal(property.Country, vm.Country._code);
-            var local = "0105" + NewPhone().Substring(5); // 010-5xxx-xxxx, a mobile number the parser takes
+            var local = "010551" + index + "2345"; // 010-551x-2345, a mobile number the parser takes
             Assert.True(Util.PhoneNumberParse(vm.Country._code, local, out var phone));
             Assert.True(await Sm.RequestStaffAdd(property.HotelId, phone, "Yoon", role));
             vm.StaffList = (await Sm.RequestStaffList(property.HotelId)).Item2.ToObservableCollection();
