@@ -214,7 +214,7 @@ namespace SydeLix.MultiFamily.Tests
             Assert.Equal("A / 1F", loadedRoom.Info);
             Assert.True(loadedRoom.Doorlock.IsInstalled);
             Assert.Equal(booking.Id, loadedRoom.Reservations.Single().Id);
-            Assert.True(property.CommonRooms.Single().IsInstalled);
+            Assert.False(property.CommonRooms.Single().IsInstalled); // no booking or staff key names the lobby yet
             Assert.NotEmpty(bds.HouseTypes);
             Assert.Same(loadedRoom, bds.FindRoomById(room.Id));
 
@@ -258,18 +258,25 @@ namespace SydeLix.MultiFamily.Tests
         }
 
         [Fact]
-        public async Task Door_assignment_gives_the_booking_common_rooms_with_installed_locks()
+        public async Task Door_assignment_gives_the_booking_common_rooms_and_installs_their_locks()
         {
             await SignedInStaff();
-            var (hotel, _, _, room) = await NewTree();
+            var (hotel, building, _, room) = await NewTree();
             var booking = await NewBooking(hotel, room);
-            var doors = (await Sm.RequestCommonDoors(hotel.HotelId)).Item2;
-            var locks = (await Sm.RequestDoorlock(hotel.HotelId, null)).Item2;
-            Assert.Contains(locks, l => l.Type == "commonroom" && l.RefId == doors[0].Id && l.IsInstalled && !string.IsNullOrEmpty(l.DlSerial));
+            Assert.True((await Sm.RequestBuildingEdit(hotel.HotelId, building.Id, building.Name, new List<CommonDoorModel> { new CommonDoorModel { Name = "Gate" } }, building.BuildTypeId)).Item1);
+            var gate = (await Sm.RequestBuildings(hotel.HotelId)).Item2.Single().CommonRooms.Single();
+            var gateLock = (await Sm.RequestDoorlock(hotel.HotelId, building.Id)).Item2.Single(l => l.RefId == gate.Id);
+            Assert.False(gateLock.IsInstalled);
+            Assert.False(string.IsNullOrEmpty(gateLock.DlSerial));
+            Assert.True((await Sm.RequestBuildingEdit(hotel.HotelId, building.Id, building.Name, new List<CommonDoorModel>(), building.BuildTypeId)).Item1);
+            Assert.Empty((await Sm.RequestBuildings(hotel.HotelId)).Item2.Single().CommonRooms);
 
+            var doors = (await Sm.RequestCommonDoors(hotel.HotelId)).Item2;
             Assert.True(await Sm.RequestAssign(hotel.HotelId, booking.Id, doors.Select(d => d.Id).ToList(), null));
             var detail = (BookingModel)(await Sm.RequestBookingDetail(hotel.HotelId, booking.Id)).Item2;
             Assert.Equal(doors[0].Id, detail.CommonRooms.Single().Id);
+            var locks = (await Sm.RequestDoorlock(hotel.HotelId, null)).Item2;
+            Assert.Contains(locks, l => l.Type == "commonroom" && l.RefId == doors[0].Id && l.IsInstalled);
         }
 
         [Fact]
@@ -701,7 +708,7 @@ namespace SydeLix.MultiFamily.Tests
         }
 
         [Fact]
-        public async Task A_refused_connection_fails_the_calls_and_the_status_check_turns_offline()
+        public async Task A_refused_connection_fails_the_calls_and_the_status_check_turns_offline_until_the_server_answers()
         {
             var (phone, password, session) = await SignedInStaff();
             var hotel = await NewHotel();
@@ -715,6 +722,10 @@ namespace SydeLix.MultiFamily.Tests
                 Assert.False(await NetworkStatusManager.Instance.CheckStatus());
                 Assert.False(NetworkStatusManager.Instance.IsOnline);
             });
+            // Offline after a timeout, the server up again: the property list's check brings it back.
+            NetworkStatusManager.Instance.SetOffLine();
+            Assert.True(await NetworkStatusManager.Instance.CheckStatus());
+            Assert.True(NetworkStatusManager.Instance.IsOnline);
         }
     }
 }

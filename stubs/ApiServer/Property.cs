@@ -224,7 +224,7 @@ namespace ApiServer
             var rooms = _rooms.Values.Where(x => x.HotelId == r.Hotel.Id && (buildingId == null || x.BuildingId == buildingId))
                 .Select(x => LockJson(x.LockId, x.Id, "room", x.Serial));
             var doors = _doors.Values.Where(d => d.HotelId == r.Hotel.Id && (buildingId == null || d.BuildingId == null || d.BuildingId == buildingId))
-                .Select(d => LockJson(d.LockId, d.Id, "commonroom", d.Serial));
+                .Select(d => LockJson(d.LockId, d.Id, "commonroom", d.Serial, DoorInUse(d.Id)));
             return new JArray(rooms.Concat(doors));
         }
 

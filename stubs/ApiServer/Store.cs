@@ -3,7 +3,8 @@
 // BuildingModel, FloorModel, RoomModel, DoorLockModel, CommonDoorModel, KeyTagModel, StaffModel,
 // StaffKeyModel, BookingModel, ResponseTenantProhibit, ReportModel, Session).
 // Door locks are fitted by an installer app this client never calls; the stand-in counts the
-// lock of every room and common room as installed from the moment the room or door is made.
+// lock of every room as installed from the moment the room is made, and the lock of a common
+// room as installed once a booking's door assignment or a staff key names that door.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -142,9 +143,11 @@ namespace ApiServer
             ["card_index"] = d.CardIndex, ["created_at"] = Iso(d.Created), ["updated_at"] = Iso(d.Updated),
         };
 
-        JObject LockJson(string id, string refId, string type, string serial) => new JObject
+        bool DoorInUse(string id) => _bookings.Values.Any(b => b.DoorIds.Contains(id)) || _staffKeys.Values.Any(k => k.DoorIds.Contains(id));
+
+        JObject LockJson(string id, string refId, string type, string serial, bool installed = true) => new JObject
         {
-            ["id"] = id, ["ref_id"] = refId, ["type"] = type, ["status"] = "installed", ["dl_serial"] = serial,
+            ["id"] = id, ["ref_id"] = refId, ["type"] = type, ["status"] = installed ? "installed" : "uninstalled", ["dl_serial"] = serial,
             ["pincode_length"] = 6, ["pincode_version"] = "2", ["pincode_day_type_offset"] = "1500",
         };
 
