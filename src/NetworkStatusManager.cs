@@ -146,8 +146,8 @@ namespace SydeLix.MultiFamily
         }
 
         /// <summary>
-        /// A reachable server stops the polling timer without setting IsOnline to true; only a
-        /// failure changes the state here.
+        /// A reachable server sets the program online (which stops the polling timer); a failure
+        /// sets it offline.
         /// </summary>
         public async System.Threading.Tasks.Task<bool> CheckStatus()
         {
@@ -155,7 +155,7 @@ namespace SydeLix.MultiFamily
 
             if (isServerAlive)
             {
-                StopCheckServerAliveTimer();
+                IsOnline = true;
             }
             else
             {

@@ -14,6 +14,25 @@ namespace SydeLix.MultiFamily.Models
         public string Id { get; set; }
         [JsonProperty(PropertyName = "name")]
         public string Name { get => _Name; set => Set(ref _Name, value); }
+        /// <summary>
+        /// Numeric floor names sort by value; names that do not parse get int.MaxValue and so sort
+        /// after all numeric names.
+        /// </summary>
+        [JsonIgnore]
+        public int NameDecimal
+        {
+            get
+            {
+                try
+                {
+                    return int.Parse(Name);
+                }
+                catch
+                {
+                    return int.MaxValue;
+                }
+            }
+        }
         [JsonProperty(PropertyName = "hotel_id")]
         public string PropertyId { get; set; }
         [JsonProperty(PropertyName = "building_id")]

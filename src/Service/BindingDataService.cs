@@ -116,7 +116,7 @@ namespace SydeLix.MultiFamily.Service
 
         public void UpdateRefreshDataDate(DateTime dateTime)
         {
-            Set(ref _refreshDataDate, $"{dateTime:G}");
+            Set(nameof(RefreshDataDate), ref _refreshDataDate, $"{dateTime:G}");
         }
 
         /// <summary>

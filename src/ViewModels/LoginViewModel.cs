@@ -137,8 +137,9 @@ namespace SydeLix.MultiFamily.ViewModels
                         responseError = ServerManager.JsonDeserialize<ResponseMessage>(response?.Content);
                     }
 
-                    // Only a successful sign-in stores its session locally.
-                    if (signResult)
+                    // Checks the shared session, not this response, so a session left from an
+                    // earlier sign-in can be written again here.
+                    if (serverManager.Session != null)
                     {
                         try
                         {
