@@ -167,6 +167,19 @@ namespace ApiServer
             return null;
         }
 
+        /// <summary>Gives a card or PIN key its holder (the booking's unless the request names
+        /// one) and period, and logs the issue.</summary>
+        void IssueGuestKey(Req r, Booking b, GuestKey k, DateTime checkin, DateTime checkout)
+        {
+            k.Name = r.Str("user_name", false) ?? b.UserName;
+            k.Phone = r.Str("phone_number", false) ?? b.Phone;
+            k.UserId = GuestId(r.Hotel.Id, k.Phone);
+            k.CheckIn = checkin;
+            k.CheckOut = checkout;
+            b.Updated = Now;
+            LogGuestKey(r, b, k, "issue");
+        }
+
         void LogGuestKey(Req r, Booking b, GuestKey k, string verb)
         {
             var room = _rooms[b.RoomId];
@@ -250,13 +263,7 @@ namespace ApiServer
                 if (r.Bool("is_new") || room.Seq == 0) room.Seq = room.Seq % 255 + 1;
                 b.Keys.Add(k = new GuestKey { Kind = "cardkey", Id = NewId(), CardNo = CardNo(r.Hotel), Seq = room.Seq, Created = Now });
             }
-            k.Name = r.Str("user_name", false) ?? b.UserName;
-            k.Phone = r.Str("phone_number", false) ?? b.Phone;
-            k.UserId = GuestId(r.Hotel.Id, k.Phone);
-            k.CheckIn = checkin;
-            k.CheckOut = checkout;
-            b.Updated = Now;
-            LogGuestKey(r, b, k, "issue");
+            IssueGuestKey(r, b, k, checkin, checkout);
             var floor = _floors[room.FloorId];
             var building = _buildings[room.BuildingId];
             return new JObject
@@ -296,13 +303,7 @@ namespace ApiServer
                 b.Keys.Add(k = new GuestKey { Kind = "pincode", Id = NewId(), Pincode = Digits(6), Seq = b.Keys.Count(x => x.Kind == "pincode") + 1, Created = Now });
             }
             k.PinType = type;
-            k.Name = r.Str("user_name", false) ?? b.UserName;
-            k.Phone = r.Str("phone_number", false) ?? b.Phone;
-            k.UserId = GuestId(r.Hotel.Id, k.Phone);
-            k.CheckIn = checkin;
-            k.CheckOut = checkout;
-            b.Updated = Now;
-            LogGuestKey(r, b, k, "issue");
+            IssueGuestKey(r, b, k, checkin, checkout);
             return ResultJson(b, k);
         }
 
