@@ -9,6 +9,8 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
+using Google.Api.Gax;
+using Google.Cloud.Storage.V1;
 using SydeLix.MultiFamily.Commons;
 using SydeLix.MultiFamily.Database;
 using SydeLix.MultiFamily.LocalServer;
@@ -350,13 +352,41 @@ namespace SydeLix.MultiFamily.Tests
         }
 
         [Fact]
-        public void Log_upload_finds_todays_log_and_reads_it_as_the_upload_does_while_the_logger_holds_it()
+        public async Task Log_upload_sends_each_file_of_the_log_folder_to_the_storage_service()
         {
-            L.Info(L.T.APP, "log upload test");
-            var files = Directory.GetFiles(L.LogFolder);
-            var today = files.Single(f => Path.GetFileName(f) == $"log-{DateTime.Now:yyyyMMdd}.txt");
-            using (var file = new FileStream(today, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                Assert.Contains("log upload test", new StreamReader(file).ReadToEnd());
+            var folder = Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid().ToString("N"));
+            var storage = new StorageServer.Server(folder);
+            var port = FreePort();
+            storage.Start($"http://127.0.0.1:{port}/");
+            Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", $"http://127.0.0.1:{port}");
+            try
+            {
+                L.Info(L.T.APP, "log upload test");
+                // LogUploadCommand sets IsBusy first (MainViewModel.IsLoading names Application,
+                // which Mono lacks), so its calls are made here as it makes them, with its key and bucket.
+                var vm = Vm<GlobalSettingViewModel>();
+                string Field(string name) => (string)typeof(GlobalSettingViewModel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(vm);
+                var client = await new StorageClientBuilder { JsonCredentials = Field("sKey"), EmulatorDetection = EmulatorDetection.EmulatorOrProduction }.BuildAsync();
+                var logs = Directory.GetFiles(L.LogFolder);
+                foreach (var path in logs)
+                    using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        await client.UploadObjectAsync(Field("sBucket"), $"_Log/{Global.AppType}/{Environment.MachineName}/{Path.GetFileName(path)}", "text/plain", file);
+
+                var stored = Path.Combine(folder, "app-updates.example", "_Log", Global.AppType.ToString(), Environment.MachineName);
+                string Stored(string path) => Path.Combine(stored, Path.GetFileName(path));
+                foreach (var log in logs)
+                    using (var file = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (var copy = new MemoryStream())
+                    {
+                        file.CopyTo(copy);
+                        Assert.Equal(copy.ToArray(), File.ReadAllBytes(Stored(log)));
+                    }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", null);
+                storage.Stop();
+            }
         }
     }
 }

@@ -239,8 +239,8 @@ namespace SydeLix.MultiFamily.ViewModels
             IsBusy = true;
             try
             {
-                var cssCredential = Google.Apis.Auth.OAuth2.GoogleCredential.FromJson(sKey);
-                var storageClient = Google.Cloud.Storage.V1.StorageClient.Create(cssCredential);
+                // With STORAGE_EMULATOR_HOST set, the client sends to that host without credentials; otherwise it signs in with sKey.
+                var storageClient = await new Google.Cloud.Storage.V1.StorageClientBuilder { JsonCredentials = sKey, EmulatorDetection = Google.Api.Gax.EmulatorDetection.EmulatorOrProduction }.BuildAsync();
 
                 foreach (var path in Directory.GetFiles(L.LogFolder))
                 {
