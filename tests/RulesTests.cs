@@ -52,6 +52,14 @@ namespace SydeLix.MultiFamily.Tests
         }
 
         [Fact]
+        public void Names_sort_by_the_value_of_their_digit_runs_of_any_length()
+        {
+            var names = new[] { "Room 100000000000", "Room 99999999999", "Room 10", "Room 2" };
+            Assert.Equal(new[] { "Room 2", "Room 10", "Room 99999999999", "Room 100000000000" },
+                System.Linq.Enumerable.OrderBy(names, n => n, new AlphanumComparator()));
+        }
+
+        [Fact]
         public void Date_ranges_include_both_ends_and_touching_ranges_do_not_collide()
         {
             var day = new DateTime(2026, 12, 14, 10, 0, 0);
