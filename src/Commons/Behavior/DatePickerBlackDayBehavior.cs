@@ -43,17 +43,17 @@ namespace SydeLix.MultiFamily.Commons.Behavior
                             {
                                 if (blackoutDateRanges[i].Start.Date <= this.AssociatedObject.SelectedDate.Value.Date && blackoutDateRanges[i].End.Date >= this.AssociatedObject.SelectedDate.Value.Date)
                                 {
-                                    // The first range moves the date to its End, the others to
-                                    // their Start. Example: selected 5th, first range 3rd–7th
-                                    // gives the 7th. The date lands on the range edge, which is
-                                    // still inside the range.
+                                    // The first range moves the date to the day after its End, the
+                                    // others to the day before their Start. Example: selected 5th,
+                                    // first range 3rd–7th gives the 8th. The date lands just
+                                    // outside the range.
                                     if (i == 0)
                                     {
-                                        this.AssociatedObject.SelectedDate = blackoutDateRanges[i].End;
+                                        this.AssociatedObject.SelectedDate = blackoutDateRanges[i].End.Date.AddDays(1);
                                     }
                                     else
                                     {
-                                        this.AssociatedObject.SelectedDate = blackoutDateRanges[i].Start;
+                                        this.AssociatedObject.SelectedDate = blackoutDateRanges[i].Start.Date.AddDays(-1);
                                     }
                                 }
                             }
