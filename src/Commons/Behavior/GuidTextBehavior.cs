@@ -134,7 +134,7 @@ namespace SydeLix.MultiFamily.Commons.Behavior
 
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
-            // Stays null until Loaded. Calls that reach the layer before that throw.
+            // Stays null until Loaded; until then the adorners are left alone.
             this.AdornerLayer = AdornerLayer.GetAdornerLayer(base.AssociatedObject);
         }
         #endregion
@@ -183,7 +183,7 @@ namespace SydeLix.MultiFamily.Commons.Behavior
             {
                 // Any value removes every adorner on the control, including adorners this behavior
                 // did not add.
-                if (AdornerLayer.GetAdorners(base.AssociatedObject) != null)
+                if (this.AdornerLayer != null && AdornerLayer.GetAdorners(base.AssociatedObject) != null)
                 {
                     foreach (Adorner ad in AdornerLayer.GetAdorners(base.AssociatedObject))
                     {
@@ -241,7 +241,7 @@ namespace SydeLix.MultiFamily.Commons.Behavior
             }
             else
             {
-                if (AdornerLayer.GetAdorners(base.AssociatedObject) != null)
+                if (this.AdornerLayer != null && AdornerLayer.GetAdorners(base.AssociatedObject) != null)
                 {
                     foreach (Adorner ad in AdornerLayer.GetAdorners(base.AssociatedObject))
                     {
