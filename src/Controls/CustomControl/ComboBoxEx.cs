@@ -130,6 +130,11 @@ namespace SydeLix.MultiFamily.Controls.CustomControl
                 _toggle.PreviewMouseLeftButtonUp += this._toggle_MouseLeftButtonUp;
             }
 
+            if (_cv == null && this.ItemsSource != null)
+            {
+                _cv = CollectionViewSource.GetDefaultView(this.ItemsSource);
+            }
+
             // Shows the current selection's text and starts in display mode, with the search box
             // hidden.
             SelectedTextChange();
