@@ -33,6 +33,8 @@ namespace SydeLix.MultiFamily.Controls.CustomControl
         /// </summary>
         private void SlideListBox_Loaded(object sender, RoutedEventArgs e)
         {
+            preBtn.Click -= PreBtn_Click;
+            NextBtn.Click -= NextBtn_Click;
             preBtn.Click += PreBtn_Click;
             NextBtn.Click += NextBtn_Click;
         }
