@@ -95,10 +95,10 @@ namespace SydeLix.MultiFamily.Controls.CustomControl
         {
             if ((d as SpinDatePicker) is { } spinDatePicker)
             {
-                // This sets IsEnabled when the value changes, while the Loaded handler sets
-                // IsReadOnly instead, so the two paths do not lock the input the same way.
+                // This sets IsReadOnly when the value changes, as the Loaded handler does, so the
+                // two paths lock the input the same way.
                 if (spinDatePicker._input != null)
-                    spinDatePicker._input.IsEnabled = (e.NewValue as bool?).GetValueOrDefault(true);
+                    spinDatePicker._input.IsReadOnly = (e.NewValue as bool?).GetValueOrDefault(false);
             }
         }
 
@@ -140,20 +140,28 @@ namespace SydeLix.MultiFamily.Controls.CustomControl
 
         /// <summary>
         /// Handlers are attached on Loaded rather than in OnApplyTemplate, so the template parts
-        /// must already exist at that point; a second Loaded adds the handlers again.
+        /// must already exist at that point; a second Loaded does not add the handlers twice.
         /// </summary>
         private void SpinDatePicker_Loaded(object sender, RoutedEventArgs e)
         {
             if (_upButton != null)
+            {
+                _upButton.Click -= UpButtonClick;
                 _upButton.Click += UpButtonClick;
+            }
 
             if (_downButton != null)
+            {
+                _downButton.Click -= DownButtonClick;
                 _downButton.Click += DownButtonClick;
+            }
 
             if (_input != null)
             {
                 _input.Text = Date.ToString("HH:mm");
+                _input.LostKeyboardFocus -= Input_LostKeyboardFocus;
                 _input.LostKeyboardFocus += Input_LostKeyboardFocus;
+                _input.PreviewTextInput -= Input_PreviewTextInput;
                 _input.PreviewTextInput += Input_PreviewTextInput;
                 _input.IsReadOnly = IsTimeInputReadOnly;
             }
