@@ -14,8 +14,8 @@ namespace SydeLix.MultiFamily.Controls
     public partial class WeekCalendar : UserControl
     {
         /// <summary>
-        /// Holds the item of the last row left-clicked; it is not cleared after use, so a menu
-        /// opened another way acts on that earlier item, or null if none.
+        /// Holds the item of the last row left-clicked; the menu handlers use it only when the
+        /// menu has no placement target to read the row item from.
         /// </summary>
         private object _contextData = null;
         private ICollectionView Cvs;
@@ -301,11 +301,23 @@ namespace SydeLix.MultiFamily.Controls
             }
         }
 
+        private object GetContextData(object sender)
+        {
+            DependencyObject d = sender as DependencyObject;
+            while (d != null && !(d is ContextMenu))
+            {
+                d = LogicalTreeHelper.GetParent(d);
+            }
+            var menu = d as ContextMenu;
+            var target = menu != null ? menu.PlacementTarget as FrameworkElement : null;
+            return target != null ? target.DataContext : _contextData;
+        }
+
         private void BookingDeleteClick(object sender, RoutedEventArgs e)
         {
             if(BookingDeleteCommand != null)
             {
-                BookingDeleteCommand.Execute(_contextData);
+                BookingDeleteCommand.Execute(GetContextData(sender));
             }
         }
 
@@ -313,14 +325,14 @@ namespace SydeLix.MultiFamily.Controls
         {
             if (BookingEditCommand != null)
             {
-                BookingEditCommand.Execute(_contextData);
+                BookingEditCommand.Execute(GetContextData(sender));
             }
         }
         private void IssueKeyClick(object sender, RoutedEventArgs e)
         {
             if (IssueKeyCommand != null)
             {
-                IssueKeyCommand.Execute(_contextData);
+                IssueKeyCommand.Execute(GetContextData(sender));
             }
         }
 
@@ -328,7 +340,7 @@ namespace SydeLix.MultiFamily.Controls
         {
             if (IssueKeyHistoryCommand != null)
             {
-                IssueKeyHistoryCommand.Execute(_contextData);
+                IssueKeyHistoryCommand.Execute(GetContextData(sender));
             }
         }
 
@@ -336,7 +348,7 @@ namespace SydeLix.MultiFamily.Controls
         {
             if (IssueKeyDeleteCommand != null)
             {
-                IssueKeyDeleteCommand.Execute(_contextData);
+                IssueKeyDeleteCommand.Execute(GetContextData(sender));
             }
         }
         private void Brd_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -352,6 +364,7 @@ namespace SydeLix.MultiFamily.Controls
                 // only the MenuItem and read the item from _contextData.
                 _contextData = grid.DataContext;
                 // Opens the row's context menu on a left click as well as the usual right click.
+                grid.ContextMenu.PlacementTarget = grid;
                 grid.ContextMenu.IsOpen = true;
             }
         }
