@@ -131,6 +131,32 @@ namespace SydeLix.MultiFamily.Tests
         }
 
         [Fact]
+        public void As_a_client_the_link_retries_a_refused_connection_until_the_PMS_takes_it()
+        {
+            var savedIp = Settings.Default.Ip;
+            Settings.Default.ServerMode = false;
+            Settings.Default.Ip = "127.0.0.1";
+            var port = FreePort();
+            Settings.Default.Port = port.ToString();
+            LocalServerManager.Instance.Start();
+            Thread.Sleep(1000); // refused: nothing listens yet
+            var pms = new TcpListener(System.Net.IPAddress.Loopback, port);
+            pms.Start();
+            var accepted = pms.AcceptTcpClientAsync();
+            try
+            {
+                Assert.True(accepted.Wait(15000));
+            }
+            finally
+            {
+                LocalServerManager.Instance.Stop();
+                pms.Stop();
+                Settings.Default.Ip = savedIp;
+            }
+            accepted.Result.Close();
+        }
+
+        [Fact]
         public async Task KR_books_the_room_and_writes_its_guest_card()
         {
             var (hotel, room, rn) = await Desk();

@@ -357,11 +357,9 @@ namespace SydeLix.MultiFamily.LocalServer
             {
                 L.Error(L.T.LS, $"ConnectCallback() - {ex}");
 
-                if (ex.SocketErrorCode == SocketError.NotConnected)
-                {
-                    StatusUpdateCallback?.Invoke(false);
-                    Retry(tag: "2");
-                }
+                CloseSocket(result.AsyncState as Socket);
+                StatusUpdateCallback?.Invoke(false);
+                Retry(tag: "2");
             }
             catch (ObjectDisposedException ex)
             {
@@ -458,9 +456,7 @@ namespace SydeLix.MultiFamily.LocalServer
 
                 if (_clients.Contains(s))
                 {
-                    s.Shutdown(SocketShutdown.Both);
-                    s.Close();
-                    s.Dispose();
+                    CloseSocket(s);
 
                     _clients.Remove(s);
                 }
@@ -476,8 +472,15 @@ namespace SydeLix.MultiFamily.LocalServer
                     return;
                 }
 
-                var socket = _server.EndAccept(ar);
-                _server.BeginAccept(AcceptCallback, null);
+                Socket socket;
+                try
+                {
+                    socket = _server.EndAccept(ar);
+                }
+                finally
+                {
+                    _server.BeginAccept(AcceptCallback, null);
+                }
 
                 var ao = new AsyncObject(socket, BUFFER);
                 _clients.Add(socket);
