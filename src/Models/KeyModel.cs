@@ -11,13 +11,13 @@ namespace SydeLix.MultiFamily.Models
 		public string Name { get; private set; }
 
 		[Newtonsoft.Json.JsonProperty(PropertyName = "hotel_id")]
-        public string hotelId { get; }
+        public string hotelId { get; private set; }
         
 		[Newtonsoft.Json.JsonProperty(PropertyName = "created_at")]
-        public string create { get; }
+        public string create { get; private set; }
 
 		[Newtonsoft.Json.JsonProperty(PropertyName = "updated_at")]
-        public string update { get; }
+        public string update { get; private set; }
 	}
 
     public class StaffKeyModel
