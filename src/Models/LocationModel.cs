@@ -353,7 +353,7 @@ namespace SydeLix.MultiFamily.Models
             // The result depends only on whether KeyTag is set. The setter does not use the value
             // it is given.
             get => KeyTag != null;
-            set => Set(ref _HasKeyTag, KeyTag == null);
+            set => Set(ref _HasKeyTag, KeyTag != null);
         }
     }
     public class HouseTypeModel : IComboFilterItem
