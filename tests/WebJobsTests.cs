@@ -224,6 +224,22 @@ namespace SydeLix.MultiFamily.Tests
             Assert.Equal(floor.Id, (await db.GetFloors(hotel.HotelId, building.Id)).Single().Id);
             Assert.Equal(room.Id, (await db.GetRooms(hotel.HotelId, building.Id, floor.Id)).Single().Id);
             Assert.Equal(booking.Id, (await db.GetBooking(building.Id)).Single().Id);
+
+            // The server gone at the next full reload: the program turns offline and reloads the
+            // tree from the cache, which is still whole.
+            Settings.Default.BaseURL = $"http://127.0.0.1:{FreePort()}/v2/";
+            ServerManager.DeleteInstance();
+            try
+            {
+                await bds.RefreshData(true);
+                Assert.False(NetworkStatusManager.Instance.IsOnline);
+                Assert.Equal(room.Id, bds.Properties.Single().Buildings.Single().Floors.Single().Rooms.Single().Id);
+                Assert.Equal(hotel.HotelId, (await db.GetProperties()).Single().HotelId);
+            }
+            finally
+            {
+                Init();
+            }
         }
     }
 

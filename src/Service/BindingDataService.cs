@@ -723,19 +723,13 @@ namespace SydeLix.MultiFamily.Service
             // A full reload runs only when nothing is loaded yet or force is set.
             if (Properties.Count <= 0 || force)
             {
-                if (NetworkStatusManager.Instance.IsOnline)
-                {
-                    // The local database is wiped only while online, since offline it is the only
-                    // data source the reload below can read from.
-                    await DbManager.Instance.ClearDB(); //오프라인 가고 있는 것 같애. 오프라인 모드면 지우면 안돼.
-                }
-
                 // Properties is emptied before the reload so that, if the server request fails,
                 // stale data does not stay on screen.
                 Properties.Clear();
 
 
-                if (await RefreshProperty())
+                bool refreshed = await RefreshProperty();
+                if (refreshed)
                 {
                     L.Info(L.T.APP, $"🔃🔃🔃 Save Property Data: RoomCount({Properties.FirstOrDefault()?.RoomCount})");
 
@@ -752,9 +746,19 @@ namespace SydeLix.MultiFamily.Service
                     await Task.WhenAll(Properties.Skip(ii * group).Take(group).Select(p => RefreshBuildings(p.HotelId)));
                 }
 
+                if (refreshed && NetworkStatusManager.Instance.IsOnline)
+                {
+                    // The local database is wiped only after a successful online reload, since
+                    // otherwise it is the only data source the app can read from.
+                    await DbManager.Instance.ClearDB(); //오프라인 가고 있는 것 같애. 오프라인 모드면 지우면 안돼.
+                }
+
                 // The freshly loaded tree is written to the local database so it is there for
-                // later offline use.
-                await DbManager.Instance.InsertPropertyAsync(Properties.ToList());
+                // later offline use; a failed reload leaves the stored tree as it was.
+                if (refreshed)
+                {
+                    await DbManager.Instance.InsertPropertyAsync(Properties.ToList());
+                }
                 // House types are saved before the list is cleared, then reloaded; offline this
                 // reload reads back what was just saved.
                 await DbManager.Instance.InsertHouseTypes(HouseTypes.ToList());
