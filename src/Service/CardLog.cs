@@ -71,7 +71,15 @@ namespace SydeLix.MultiFamily.Service
                 return true;
             } else if(this._room==null && other._room == null)
             {
-                if (this.CheckIn ==other.CheckIn
+                if (this.Id == other.Id
+                    && this.CardId == other.CardId
+                    && this.Action == other.Action
+                    && this.Type == other.Type
+                    && this.CardIndex == other.CardIndex
+                    && this.CreateTime == other.CreateTime
+                    && this.FromDate == other.FromDate
+                    && this.Guest == other.Guest
+                    && this.CheckIn ==other.CheckIn
                     && this.CheckOut == other.CheckOut
                     )
                 {
