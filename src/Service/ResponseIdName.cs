@@ -8,9 +8,9 @@ namespace SydeLix.MultiFamily.Service
     public class ResponseIdName
     {
         [JsonProperty(PropertyName = "name")]
-        public string Name { get; }
+        public string Name { get; private set; }
 
         [JsonProperty(PropertyName = "id")]
-        public string Id { get; }
+        public string Id { get; private set; }
     }
 }
