@@ -101,7 +101,14 @@ namespace SydeLix.MultiFamily
             if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(serializeAs) && !string.IsNullOrEmpty(value))
             {
                 // The raw string is assigned as is; the setting's own type must accept it.
-                settings[name] = value;
+                try
+                {
+                    settings[name] = value;
+                }
+                catch (Exception ex)
+                {
+                    L.Error(L.T.APP, $"{ex}");
+                }
             }
         }
 
@@ -117,7 +124,15 @@ namespace SydeLix.MultiFamily
               MSIX package location: C:\Users\<account>\AppData\Local\Packages\<App_publisher_ID>\LocalCache\Local\Microsoft\SydeLix.MultiFamily.exe_Url_*
               => MSIX version cannot run older version app, so it doesn't need to migration.
              */
-            string? userConfigFilePath = FindUserConfigFilePath();
+            string? userConfigFilePath = null;
+            try
+            {
+                userConfigFilePath = FindUserConfigFilePath();
+            }
+            catch (Exception ex)
+            {
+                L.Error(L.T.APP, $"{ex}");
+            }
             if (userConfigFilePath != null)
             {
                 L.Info(L.T.APP, userConfigFilePath);
