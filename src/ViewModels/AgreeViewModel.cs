@@ -232,7 +232,10 @@ namespace SydeLix.MultiFamily.ViewModels
 		private void VerifyAllCheck()
 		{
 			if(IsChecked1 && IsChecked2)
+			{
 				AllChecked = true;
+				IsEnabledAgree = true;
+			}
 			else
 				AllChecked = false;
 		}
