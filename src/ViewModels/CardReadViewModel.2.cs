@@ -82,11 +82,10 @@ namespace SydeLix.MultiFamily.ViewModels
                                 // A FloorId of 0 marks an unused room slot on the guest card and
                                 // is skipped. Only the first slot that resolves to a known room is
                                 // shown.
-                                foreach (GuestRoom gr in ((CardGuest)_card).getRoom().Where(o => o.FloorId != 0))
+                                foreach (GuestRoom gr in ((CardGuest)_card).getRoom().Where(o => o.FloorId != 0 && building != null))
                                 {
-                                    // This dereferences building without a check, unlike the line
-                                    // above, so a building index that is not configured throws
-                                    // here and lands in the catch.
+                                    // Slots are visited only when the building index is
+                                    // configured, so building is non-null here.
                                     foreach (FloorModel floor in building.Floors)
                                     {
                                         // Rooms are matched on the floor index and the room's card
@@ -140,10 +139,13 @@ namespace SydeLix.MultiFamily.ViewModels
                                 string defaultString = Resources.CommonProperty;
                                 // This resolves the card's shared-door bits to a text for this
                                 // property and building and waits for it. It runs whether or not a
-                                // room was found, so building must be non-null here as well.
-                                var t1 = await GetCommonString(hotel.HotelId, building.Id, ((CardGuest)_card).getCommonDoorBits());
-                                defaultString = $"{defaultString} : {t1}" ; 
-                                CardInfo.Add(defaultString);
+                                // room was found, and only when the building index is configured.
+                                if (building != null)
+                                {
+                                    var t1 = await GetCommonString(hotel.HotelId, building.Id, ((CardGuest)_card).getCommonDoorBits());
+                                    defaultString = $"{defaultString} : {t1}" ; 
+                                    CardInfo.Add(defaultString);
+                                }
 
                                 CardInfo.Add($"{Resources.StartTime} : {_card.getStartTime()}");
                                 CardInfo.Add($"{Resources.EndTime} : {_card.getEndTime()}");
@@ -218,10 +220,10 @@ namespace SydeLix.MultiFamily.ViewModels
                                 CardInfo.Add($"{Resources.Building} : {building?.Name ?? $"{_card.BuildingId}"}");
 
                                 // Floor slots with FloorId 0 are unused and skipped. Floors are
-                                // matched on the floor Index. A null building makes the join
-                                // throw, which lands in the catch.
+                                // matched on the floor Index. A null building joins against no
+                                // floors, so the floor line is left empty.
                                 var floors = from f in (_card.getFloors() as StaffFloor[]).Where(c => c.FloorId != 0)
-                                             join b in building?.Floors on f.FloorId equals b.Index
+                                             join b in building?.Floors ?? Enumerable.Empty<FloorModel>() on f.FloorId equals b.Index
                                              select b.Name;
                                 CardInfo.Add($"{Resources.Floor} :  " + string.Join(", ", floors));
                                 CardInfo.Add($"{Resources.CardId} : {_card.CardId:X8} ({_card.CardId})");
