@@ -116,7 +116,7 @@ namespace SydeLix.MultiFamily.ViewModels {
                 // Stays null if the building's type id is not in HouseTypes. Saving then stops on
                 // IsErrorType until a type is chosen.
                 SelectedHouseType = BindingSvc.HouseTypes.FirstOrDefault(o => o.Id == building.BuildTypeId);
-                // Worked in edit mode only. In add mode the count text keeps its previous value.
+                // Set here and in add mode, and refreshed whenever a door is added or removed.
                 CommonDoorCount = string.Format(Resources.CommonDoorCount, CommonDoors.Count);
                 return;
             }
@@ -131,6 +131,7 @@ namespace SydeLix.MultiFamily.ViewModels {
             SelectedHouseType = null;
             ViewTitle = Resources.BuildingAddTitle;
             OkButtonText = Resources.BuildingAddCompletedButton;
+            CommonDoorCount = string.Format(Resources.CommonDoorCount, CommonDoors.Count);
         }
 
         private RelayCommand<object> _CreateCommonDoorCommand;
@@ -148,6 +149,7 @@ namespace SydeLix.MultiFamily.ViewModels {
                 if (!BindingSvc.CurrentProperty.CommonRooms.Any(o => o.Name == CommonDoorName) &&
                     !CommonDoors.Any(o => o.Name.Equals(CommonDoorName))) {
                     CommonDoors.Add(new CommonDoorModel {Name = CommonDoorName});
+                    CommonDoorCount = string.Format(Resources.CommonDoorCount, CommonDoors.Count);
                     CommonDoorName = string.Empty;
                 } else
                     CommondoorErrorText = Resources.ErrorSameName;
@@ -218,6 +220,7 @@ namespace SydeLix.MultiFamily.ViewModels {
                             }
 
                             CommonDoors.Remove((CommonDoorModel) args);
+                            CommonDoorCount = string.Format(Resources.CommonDoorCount, CommonDoors.Count);
                         }
                     } catch (Exception) {
                         PopupManager.Instance.ShowError();
