@@ -207,10 +207,11 @@ namespace SydeLix.MultiFamily.ViewModels
                 IsBusy = true;
 
                 bool isError = false;
+                bool added = false;
                 // Queued floors are added one at a time, in list order. After the first failure
-                // the loop stops, but floors already added stay on the server and remain marked as
-                // queued here, so saving again resends them.
-                foreach(var item in FloorList.Where(o => o.Item3))
+                // the loop stops; floors already added stay on the server and are no longer
+                // marked as queued here, so saving again sends only the rest.
+                foreach(var item in FloorList.Where(o => o.Item3).ToList())
                 {
                     var ret = await ServerManager.GetInstance().RequestFloorAdd(CurrentBuilding.PropertyId, CurrentBuilding.Id, new RequestName(item.Item1));
                     if (!ret.Item1)
@@ -220,13 +221,15 @@ namespace SydeLix.MultiFamily.ViewModels
                         isError = true;
                         break;
                     }
+                    FloorList[FloorList.IndexOf(item)] = new Tuple<string, string, bool>(item.Item1, ret.Item2?.Id, false);
+                    added = true;
                 }
 
                 if(!isError)
                 {
                     // The refresh, popup and navigation happen only if something was queued. With
                     // nothing queued, Create does nothing.
-                    if(FloorList.Where(o=>o.Item3).Count() > 0)
+                    if(added)
                     {
 
                         // The refresh must finish before UpdateVMMessage is sent, so the main page
