@@ -519,7 +519,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 {
                     // Offline creation generates new ids for the booking and the second id
                     // argument. Both timestamps use the current time.
-                    isSuccess = await DbManager.Instance.InsertBooking(Guid.NewGuid().ToString(), CurrentBuilding.Id, CheckIn.Value, CheckOut.Value, DateTime.Now, DateTime.Now, Guid.NewGuid().ToString(), RoomId, RoomName, GuestName, PhoneNumber, GuestEmail, Demand);
+                    isSuccess = await DbManager.Instance.InsertBooking(Guid.NewGuid().ToString(), CurrentBuilding.Id, CheckIn.Value, CheckOut.Value, DateTime.Now, DateTime.Now, Guid.NewGuid().ToString(), RoomId, RoomName, GuestName, phoneNumber, GuestEmail, Demand);
                     if (isSuccess)
                     {
                         PopupManagerInstance.ShowMessage(string.Format(Resources.BookingComplted, RoomName), Resources.BookingCompletedTitle, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE);
@@ -581,7 +581,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
         bool IsValidReservation()
         {
-            if (CheckIn != null && CheckOut != null)
+            if (CheckIn == null || CheckOut == null)
             {
                 return true;
             }
