@@ -231,7 +231,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 this.IsErrorPassVerify = true;
                 ErrorComfirmPassText = Properties.Resources.EmptyPwd;
             }
-            else if(!NewPass.Equals(PassComfirm))
+            else if(!string.Equals(NewPass, PassComfirm))
             {
                 this.IsErrorPassVerify = true;
                 ErrorComfirmPassText = Properties.Resources.MismatchPasswordMessage;
