@@ -350,6 +350,7 @@ namespace SydeLix.MultiFamily.ViewModels
             {
                 L.Error(L.T.APP, $"DownloadNewVersion: {e}");
                 PopupManager.Instance.ShowMessage(Resources.ErrorService, null, Enums.PopupType.WARN, Enums.PopupBoxButton.CLOSE, null);
+                return null;
             }
             finally
             {
