@@ -358,7 +358,7 @@ namespace SydeLix.MultiFamily.ViewModels
                     var resultRoom = await DbManager.Instance.GetRooms(BindingSvc.CurrentProperty.HotelId, null, null, RoomId);
                     // First() throws when no local room matches RoomId, and the buildings lookup
                     // throws when no building matches room.BuildingId; both exceptions land in the
-                    // offline catch, which only logs, so the user gets no popup.
+                    // offline catch, which logs them and shows the failure message.
                     var room = resultRoom?.First();
                     var buildingInfo = resultBuilding?.First(
                         (b) => (b.Id == room.BuildingId)
@@ -391,7 +391,7 @@ namespace SydeLix.MultiFamily.ViewModels
                     {
                         // The property id is expected to begin with at least 8 hex digits; those
                         // first 8 are parsed as a 32-bit value, e.g. "0000A1B2..." gives 0xA1B2. A
-                        // shorter or non-hex id throws, and the catch below only logs it.
+                        // shorter or non-hex id throws, and the catch below reports it.
                         var hId_ = BindingSvc.CurrentProperty.HotelId.Substring(0, 8);
                         var hotelId = Convert.ToUInt32(hId_, 16);
                         await DbManager.Instance.GetSessionID(Settings.Default.PhoneNumber);
@@ -436,6 +436,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 catch (Exception ex)
                 {
                     L.Debug(L.T.APP, $"offline IssueKey Exception {ex}");
+                    PopupManagerInstance.ShowMessage(Resources.CardKeyFail, Resources.CardKeyFailTitle, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE);
                     return;
                 }
                 finally
