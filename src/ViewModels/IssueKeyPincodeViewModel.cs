@@ -894,15 +894,15 @@ namespace SydeLix.MultiFamily.ViewModels
 		}
 
 		/// <summary>
-		/// Day and V3 windows step by one hour, hour windows by one hour, and minute and push
-		/// windows by 10 minutes. Each value still passes through the setter's blackout and limit
-		/// checks.
+		/// Day windows step by one day, V3 windows by one hour, hour windows by one hour, and minute
+		/// and push windows by 10 minutes. Each value still passes through the setter's blackout and
+		/// limit checks.
 		/// </summary>
 		public override void CheckInDownCmdExcute()
 		{
 			if (this.IsCheckDay || (this.CurrentPinCodeInfo?.IsPinCodeV3 ?? false))
 			{
-				this.CurrentPinCodeInfo.CheckIn = this.CurrentPinCodeInfo.CheckIn.Value.AddHours(-1);
+				this.CurrentPinCodeInfo.CheckIn = this.IsCheckDay ? this.CurrentPinCodeInfo.CheckIn.Value.AddDays(-1) : this.CurrentPinCodeInfo.CheckIn.Value.AddHours(-1);
 			}
 			else if (this.IsCheckHour)
 			{
@@ -918,7 +918,7 @@ namespace SydeLix.MultiFamily.ViewModels
 		{
 			if (this.IsCheckDay || (this.CurrentPinCodeInfo?.IsPinCodeV3 ?? false))
 			{
-				this.CurrentPinCodeInfo.CheckIn = this.CurrentPinCodeInfo.CheckIn.Value.AddHours(1);
+				this.CurrentPinCodeInfo.CheckIn = this.IsCheckDay ? this.CurrentPinCodeInfo.CheckIn.Value.AddDays(1) : this.CurrentPinCodeInfo.CheckIn.Value.AddHours(1);
 			}
 			else if (this.IsCheckHour)
 			{
@@ -934,7 +934,7 @@ namespace SydeLix.MultiFamily.ViewModels
 		{
 			if (this.IsCheckDay || (this.CurrentPinCodeInfo?.IsPinCodeV3 ?? false))
 			{
-				this.CurrentPinCodeInfo.CheckOut = this.CurrentPinCodeInfo.CheckOut.Value.AddHours(-1);
+				this.CurrentPinCodeInfo.CheckOut = this.IsCheckDay ? this.CurrentPinCodeInfo.CheckOut.Value.AddDays(-1) : this.CurrentPinCodeInfo.CheckOut.Value.AddHours(-1);
 			}
 			else if (this.IsCheckHour)
 			{
@@ -950,7 +950,7 @@ namespace SydeLix.MultiFamily.ViewModels
 		{
 			if (this.IsCheckDay || (this.CurrentPinCodeInfo?.IsPinCodeV3 ?? false))
 			{
-				this.CurrentPinCodeInfo.CheckOut = this.CurrentPinCodeInfo.CheckOut.Value.AddHours(1);
+				this.CurrentPinCodeInfo.CheckOut = this.IsCheckDay ? this.CurrentPinCodeInfo.CheckOut.Value.AddDays(1) : this.CurrentPinCodeInfo.CheckOut.Value.AddHours(1);
 			}
 			else if (this.IsCheckHour)
 			{
