@@ -180,13 +180,15 @@ namespace SydeLix.MultiFamily.Tests
         {
             var (hotel, _, rn) = await Desk();
             var start = Whole(DateTime.Now.AddHours(1));
+            // Departure five minutes past an hour: an hour PIN runs to the next whole hour.
+            var end = new DateTime(start.Year, start.Month, start.Day, start.Hour, 5, 0).AddDays(1);
             Handle(() => Vm<IssueKeyViewModel>().LocalServerIssueKey(
-                Msg($"KR|WS02|KCP1|RN{rn}|GNLee|ID+{Phone}|KTN|A5hour|A6{At(start)}|A7{At(start.AddDays(1))}|")));
+                Msg($"KR|WS02|KCP1|RN{rn}|GNLee|ID+{Phone}|KTN|A5hour|A6{At(start)}|A7{At(end)}|")));
 
             var m = System.Text.RegularExpressions.Regex.Match(terminal.Reply(), @"^KA\|WS02\|KCP1\|G#([^|$]+)\$(\d+)\|.*ASOK\|CTOK\|$");
             Assert.True(m.Success);
             var booking = (BookingModel)(await Sm.RequestBookingDetail(hotel.HotelId, m.Groups[1].Value)).Item2;
-            Assert.Single(booking.Pincodes);
+            Assert.Equal(end.AddMinutes(55), Assert.Single(booking.Pincodes).CheckOutdLocatTime);
         }
 
         [Fact]

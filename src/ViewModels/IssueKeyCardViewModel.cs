@@ -140,7 +140,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
             // With slim keys every common door is selected, and the door list sent below ignores
             // IsSelected in that mode.
-            if (UseSlimKey || Settings.Default.SelectCommonDoors) CommonDoors.ForEach((it) => it.IsSelected = true);
+            if (UseSlimKey || Settings.Default.SelectCommonDoors) CommonDoors?.ForEach((it) => it.IsSelected = true);
 
             IsErrorPhone = IsErrorPhoneWrong = IsErrorName = IsErrorRange = IsErrorContain = IsNewCard = false;
             Callback_bookChanged = callback_bookChanged;

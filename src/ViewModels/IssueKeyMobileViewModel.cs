@@ -130,7 +130,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
             CommonDoors = commonDoor;
             if (UseSlimKey || Settings.Default.SelectCommonDoors)
-                CommonDoors.ForEach(it => it.IsSelected = true);
+                CommonDoors?.ForEach(it => it.IsSelected = true);
             Callback_bookChanged = callback_bookChanged;
             IsNewMobileKey = false;
         }

@@ -479,7 +479,7 @@ namespace SydeLix.MultiFamily.ViewModels
 			// With slim key or the setting on, every common door starts selected.
 			if (true == this.UseSlimKey || Settings.Default.SelectCommonDoors)
 			{
-				this.CommonDoors.ForEach(it => it.IsSelected = true);
+				this.CommonDoors?.ForEach(it => it.IsSelected = true);
 			}
 
 			this.IsNewPincode = false;

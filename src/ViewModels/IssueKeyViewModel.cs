@@ -370,7 +370,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 // A date-only arrival starts at the current hour and minute; a date-only departure
                 // ends at the property's CheckOutTime.
                 startTime = ParseDateTime(strArrivalData, isPincode, $"{nowData.Hour:D2}:{nowData.Minute:D2}");
-                endTime = ParseDateTime(strDepartureData, isPincode, property?.CheckOutTime);
+                endTime = ParseDateTime(strDepartureData, false, property?.CheckOutTime);
 
 
                 if (!startTime.HasValue || !endTime.HasValue)
@@ -1330,7 +1330,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
                     foreach (var cdoor in book.CommonRooms)
                     {
-                        var common = commonRooms.FirstOrDefault(o => o.Id == cdoor.Id);
+                        var common = commonRooms?.FirstOrDefault(o => o.Id == cdoor.Id);
                         if (common != null)
                         {
                             common.IsSelected = true;
@@ -1372,7 +1372,7 @@ namespace SydeLix.MultiFamily.ViewModels
                             book.CheckIn == o.CheckIn && o.CheckOut == book.CheckOut && o.KeyType == "P");
 
 
-                    commonRooms = commonRooms.Where(c => c.BuildingId == null || c.BuildingId == book.Building.Id)
+                    commonRooms = commonRooms?.Where(c => c.BuildingId == null || c.BuildingId == book.Building.Id)
                         .ToList();
                     IssueKeyCardVM.UpdateData(_currentBooking, book.user.Name, phoneNumberResult.Item2,
                         phoneNumberResult.Item1, roomId, checkIn, checkOut, calendarDateRange,
