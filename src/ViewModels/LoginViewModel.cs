@@ -114,6 +114,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 }
                 catch (Exception e)
                 {
+                    signResult = false;
                     L.Error(L.T.APP, e.Message);
                 }
             }
