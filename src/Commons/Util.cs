@@ -167,5 +167,18 @@ namespace SydeLix.MultiFamily.Commons
             Util.PhoneNumberParse(SydeLix.MultiFamily.Properties.Settings.Default.LogonRegion, SydeLix.MultiFamily.Properties.Settings.Default.PhoneNumber, out var phone);
             return phone;
         }
+
+        /// <summary>
+        /// The name as Excel accepts it for a sheet: without []:*?/\, at most 31 characters and
+        /// not starting or ending with an apostrophe; null when nothing is left.
+        /// </summary>
+        internal static string ToSheetName(string name)
+        {
+            var sheetName = new string((name ?? string.Empty).Where(c => "[]:*?/\\".IndexOf(c) < 0).ToArray());
+            if (sheetName.Length > 31)
+                sheetName = sheetName.Substring(0, 31);
+            sheetName = sheetName.Trim('\'');
+            return sheetName.Length > 0 ? sheetName : null;
+        }
     }
 }

@@ -38,8 +38,11 @@ namespace SydeLix.MultiFamily.ViewModels
                 if (_searchText != value)
                 {
                     Set(ref _searchText, value);
-                    CV.Refresh();
-                    UpdateSerchResult();
+                    if (CV != null)
+                    {
+                        CV.Refresh();
+                        UpdateSerchResult();
+                    }
                 }
             }
         }
@@ -109,8 +112,8 @@ namespace SydeLix.MultiFamily.ViewModels
         {
             base.InitData();
 
-            // This setter calls CV.Refresh() whenever the value changes, so it needs CV to be set
-            // if SearchText was non-null.
+            // This setter calls CV.Refresh() whenever the value changes, but only once CV has
+            // been set.
             SearchText = null;
             SearchEmptyVisibility = System.Windows.Visibility.Collapsed;
             SearchVisibility = System.Windows.Visibility.Collapsed;
@@ -122,7 +125,7 @@ namespace SydeLix.MultiFamily.ViewModels
             {
                 // Clearing CV first lets the screen drop the old list while the request runs.
                 // Until CreateCVS runs, CV is null, and the SearchText setter and search command
-                // dereference it without a check.
+                // skip the refresh.
                 CV = null;
                 IsBusy = true;
                 var reportResult = await ServerManager.GetInstance().RequestReport(BindingSvc.CurrentProperty.HotelId,"userkey");
@@ -163,6 +166,8 @@ namespace SydeLix.MultiFamily.ViewModels
 
         private void OnExcute_SearchKeyDownCommand(object param)
         {
+            if (CV == null)
+                return;
             CV.Refresh();
             UpdateSerchResult();
         }
@@ -214,80 +219,89 @@ namespace SydeLix.MultiFamily.ViewModels
                         PopupManagerInstance.ShowMessage(Resources.FailExcel, null, Enums.PopupType.INFO, Enums.PopupBoxButton.CLOSE, null);
                         return;
                     }
-                    var workBooks = excelApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                    Worksheet workSheet = (Worksheet)workBooks.Worksheets[1];
-                    #region Excel의 design setting
-                    workSheet.Name = BindingSvc.CurrentProperty.Name ?? "";
-                    workSheet.Columns[1].ColumnWidth = 20;
-                    workSheet.Columns[2].ColumnWidth = 20;
-                    workSheet.Columns[3].ColumnWidth = 20;
-                    workSheet.Columns[4].ColumnWidth = 20;
-                    workSheet.Columns[5].ColumnWidth = 10;
-                    workSheet.Columns[6].ColumnWidth = 15;
-                    workSheet.Columns[7].ColumnWidth = 40;
-                    workSheet.Columns[8].ColumnWidth = 5;
-                    workSheet.Columns[9].ColumnWidth = 10;
-                    workSheet.Columns[10].ColumnWidth = 20;
-                    #endregion
-
-                    int rowCnt = 1;
-                    int colCnt = 0;
-                    workSheet.Cells[rowCnt, ++colCnt] = workSheet.Name;
-                    // The title is merged across all ten columns of row 1. The postfix rowCnt++
-                    // moves rowCnt to 2 for the header row after the range is built.
-                    dynamic range = workSheet.Range[workSheet.Cells[rowCnt, colCnt], workSheet.Cells[rowCnt++, 10]];
-                    range.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
-                    range.Merge();
-
-                    colCnt = 0;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.KeytypeHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.UserKeyOperationHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.FacilityHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.BuildingHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.UserNameHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.PhonenumberHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.PeriodHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.Sequence;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.IssuebyHeader;
-                    workSheet.Cells[rowCnt, ++colCnt] = Resources.IssueDate;
-
-                    foreach (var reportModel in filteredItems)
+                    try
                     {
+                        var workBooks = excelApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                        Worksheet workSheet = (Worksheet)workBooks.Worksheets[1];
+                        #region Excel의 design setting
+                        workSheet.Name = Commons.Util.ToSheetName(BindingSvc.CurrentProperty.Name) ?? workSheet.Name;
+                        workSheet.Columns[1].ColumnWidth = 20;
+                        workSheet.Columns[2].ColumnWidth = 20;
+                        workSheet.Columns[3].ColumnWidth = 20;
+                        workSheet.Columns[4].ColumnWidth = 20;
+                        workSheet.Columns[5].ColumnWidth = 10;
+                        workSheet.Columns[6].ColumnWidth = 15;
+                        workSheet.Columns[7].ColumnWidth = 40;
+                        workSheet.Columns[8].ColumnWidth = 5;
+                        workSheet.Columns[9].ColumnWidth = 10;
+                        workSheet.Columns[10].ColumnWidth = 20;
+                        #endregion
+
+                        int rowCnt = 1;
+                        int colCnt = 0;
+                        workSheet.Cells[rowCnt, ++colCnt] = workSheet.Name;
+                        // The title is merged across all ten columns of row 1. The postfix rowCnt++
+                        // moves rowCnt to 2 for the header row after the range is built.
+                        dynamic range = workSheet.Range[workSheet.Cells[rowCnt, colCnt], workSheet.Cells[rowCnt++, 10]];
+                        range.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        range.Merge();
+
                         colCnt = 0;
-                        ++rowCnt;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyType;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyOperation;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.RoomNames;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.BuildingName;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.GranteeName;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.GranteePhoneNumber;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyPeriod;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeySeq;
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.ActorName;
-                        // An empty cell is written when there is no CreateTime. Otherwise the date
-                        // and time are joined with a space.
-                        workSheet.Cells[rowCnt, ++colCnt] = reportModel.CreateTime.HasValue ? reportModel.CreateTime.Value.ToShortDateStringInvariant() + " " + reportModel.CreateTime.Value.ToShortTimeStringInvariant() : "";
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.KeytypeHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.UserKeyOperationHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.FacilityHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.BuildingHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.UserNameHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.PhonenumberHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.PeriodHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.Sequence;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.IssuebyHeader;
+                        workSheet.Cells[rowCnt, ++colCnt] = Resources.IssueDate;
 
-                        dynamic tmpR = workSheet.Range[workSheet.Cells[rowCnt, 1], workSheet.Cells[rowCnt, 10]];
-                        tmpR.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        foreach (var reportModel in filteredItems)
+                        {
+                            colCnt = 0;
+                            ++rowCnt;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyType;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyOperation;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.RoomNames;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.BuildingName;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.GranteeName;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.GranteePhoneNumber;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeyPeriod;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.UserKeySeq;
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.ActorName;
+                            // An empty cell is written when there is no CreateTime. Otherwise the date
+                            // and time are joined with a space.
+                            workSheet.Cells[rowCnt, ++colCnt] = reportModel.CreateTime.HasValue ? reportModel.CreateTime.Value.ToShortDateStringInvariant() + " " + reportModel.CreateTime.Value.ToShortTimeStringInvariant() : "";
+
+                            dynamic tmpR = workSheet.Range[workSheet.Cells[rowCnt, 1], workSheet.Cells[rowCnt, 10]];
+                            tmpR.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        }
+
+                        // Column 6 holds phone numbers. The "0" format stops Excel from showing long
+                        // digit strings in scientific notation.
+                        var allRange = workSheet.Range[workSheet.Cells[1, 6], workSheet.Cells[rowCnt, 6]];
+                        allRange.NumberFormat = "0";
+
+                        // colCnt is 10 here after the header or the last data row, so the border
+                        // covers the title, header and every data row.
+                        var tableAllRange = workSheet.Range[workSheet.Cells[1, 1], workSheet.Cells[rowCnt, colCnt]];
+                        tableAllRange.Borders.LineStyle = XlLineStyle.xlContinuous;
+
+                        excelApp.Visible = false;
+                        // SaveCopyAs writes to the chosen path. Setting Saved to true afterwards keeps
+                        // Quit from prompting to save the unsaved original workbook.
+                        excelApp.ActiveWorkbook.SaveCopyAs(path);
+                        excelApp.ActiveWorkbook.Saved = true;
                     }
-
-                    // Column 6 holds phone numbers. The "0" format stops Excel from showing long
-                    // digit strings in scientific notation.
-                    var allRange = workSheet.Range[workSheet.Cells[1, 6], workSheet.Cells[rowCnt, 6]];
-                    allRange.NumberFormat = "0";
-
-                    // colCnt is 10 here after the header or the last data row, so the border
-                    // covers the title, header and every data row.
-                    var tableAllRange = workSheet.Range[workSheet.Cells[1, 1], workSheet.Cells[rowCnt, colCnt]];
-                    tableAllRange.Borders.LineStyle = XlLineStyle.xlContinuous;
-
-                    excelApp.Visible = false;
-                    // SaveCopyAs writes to the chosen path. Setting Saved to true afterwards keeps
-                    // Quit from prompting to save the unsaved original workbook.
-                    excelApp.ActiveWorkbook.SaveCopyAs(path);
-                    excelApp.ActiveWorkbook.Saved = true;
-                    excelApp.Quit();
+                    finally
+                    {
+                        // Excel quits on a failed export too, without a save prompt, so no hidden
+                        // Excel is left running.
+                        excelApp.DisplayAlerts = false;
+                        excelApp.Quit();
+                    }
                 });
             }
             catch (Exception ex)

@@ -15,6 +15,7 @@ namespace Microsoft.Office.Interop.Excel
     public class Application
     {
         public bool Visible { get; set; }
+        public bool DisplayAlerts { get; set; }
         public Workbooks Workbooks { get; } = new Workbooks();
         public Workbook ActiveWorkbook => Workbooks.Active;
         public void Quit() { }
