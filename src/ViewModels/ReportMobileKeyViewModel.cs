@@ -41,10 +41,14 @@ namespace SydeLix.MultiFamily.ViewModels
                 if (_searchText != value)
                 {
                     Set(ref _searchText, value);
-                    // Refreshes before the count so SearchResultCount reflects the new text.
-                    CV.Refresh();
+                    // Refreshes before the count so SearchResultCount reflects the new text; before
+                    // any load CV is null and only the value is stored.
+                    if (CV != null)
+                    {
+                        CV.Refresh();
 
-                    UpdateSerchResult();
+                        UpdateSerchResult();
+                    }
                 }
             }
         }
@@ -107,8 +111,7 @@ namespace SydeLix.MultiFamily.ViewModels
             try
             {
                 // Clearing the view first drops the old rows while loading. CV is null until the
-                // dispatcher work in CreateCVS runs, so SearchText and the search command would
-                // throw if used in that gap.
+                // dispatcher work in CreateCVS runs, so an export in that gap would throw.
                 CV = default;
                 IsBusy = true;
 
@@ -147,6 +150,9 @@ namespace SydeLix.MultiFamily.ViewModels
 
         private void OnExcute_SearchKeyDownCommand(object param)
         {
+            if (CV == null)
+                return;
+
             CV.Refresh();
 
             UpdateSerchResult();
@@ -193,56 +199,65 @@ namespace SydeLix.MultiFamily.ViewModels
                         return;
                     }
 
-                    var oBook = oExcel.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                    var oSheetFirst = (Worksheet)oBook.Worksheets[1];
-                    oSheetFirst.Name = BindingSvc.CurrentProperty.Name ?? string.Empty;
-                    oSheetFirst.Columns[1].ColumnWidth = 20;
-                    oSheetFirst.Columns[2].ColumnWidth = 20;
-                    oSheetFirst.Columns[3].ColumnWidth = 20;
-                    oSheetFirst.Columns[4].ColumnWidth = 20;
-                    oSheetFirst.Columns[5].ColumnWidth = 15;
-                    int Row = 1;
-                    int Col = 1;
-                    oSheetFirst.Cells[Row, Col] = oSheetFirst.Name;
-                    // Row++ inside the range call means the title occupies row 1 and headers start
-                    // on row 2.
-                    var titleRange = oSheetFirst.Range[oSheetFirst.Cells[Row, Col], oSheetFirst.Cells[Row++, 5]];
-                    titleRange.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
-
-                    titleRange.Merge();
-
-                    oSheetFirst.Cells[Row, Col++] = Resources.UserNameHeader;
-                    oSheetFirst.Cells[Row, Col++] = Resources.PhonenumberHeader;
-                    oSheetFirst.Cells[Row, Col++] = Resources.FacilityHeader;
-                    oSheetFirst.Cells[Row, Col++] = Resources.BuildingHeader;
-                    oSheetFirst.Cells[Row, Col++] = Resources.UsedateHeader;
-
-                    foreach (var item in filteredItems)
+                    try
                     {
-                        Col = 1;
-                        Row++;
-                        oSheetFirst.Cells[Row, Col++] = item.ActorName;
-                        oSheetFirst.Cells[Row, Col++] = item.ActorPhoneNumber;
-                        oSheetFirst.Cells[Row, Col++] = item.RoomNames;
-                        oSheetFirst.Cells[Row, Col++] = item.BuildingName;
-                        oSheetFirst.Cells[Row, Col++] = item.CreateTime.HasValue ? item.CreateTime.Value.ToShortDateStringInvariant() + " " + item.CreateTime.Value.ToShortTimeStringInvariant() : string.Empty;
+                        var oBook = oExcel.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                        var oSheetFirst = (Worksheet)oBook.Worksheets[1];
+                        oSheetFirst.Name = Commons.Util.ToSheetName(BindingSvc.CurrentProperty.Name) ?? oSheetFirst.Name;
+                        oSheetFirst.Columns[1].ColumnWidth = 20;
+                        oSheetFirst.Columns[2].ColumnWidth = 20;
+                        oSheetFirst.Columns[3].ColumnWidth = 20;
+                        oSheetFirst.Columns[4].ColumnWidth = 20;
+                        oSheetFirst.Columns[5].ColumnWidth = 15;
+                        int Row = 1;
+                        int Col = 1;
+                        oSheetFirst.Cells[Row, Col] = oSheetFirst.Name;
+                        // Row++ inside the range call means the title occupies row 1 and headers start
+                        // on row 2.
+                        var titleRange = oSheetFirst.Range[oSheetFirst.Cells[Row, Col], oSheetFirst.Cells[Row++, 5]];
+                        titleRange.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
 
-                        oSheetFirst.Range[oSheetFirst.Cells[Row,1],oSheetFirst.Cells[Row,5]].Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        titleRange.Merge();
+
+                        oSheetFirst.Cells[Row, Col++] = Resources.UserNameHeader;
+                        oSheetFirst.Cells[Row, Col++] = Resources.PhonenumberHeader;
+                        oSheetFirst.Cells[Row, Col++] = Resources.FacilityHeader;
+                        oSheetFirst.Cells[Row, Col++] = Resources.BuildingHeader;
+                        oSheetFirst.Cells[Row, Col++] = Resources.UsedateHeader;
+
+                        foreach (var item in filteredItems)
+                        {
+                            Col = 1;
+                            Row++;
+                            oSheetFirst.Cells[Row, Col++] = item.ActorName;
+                            oSheetFirst.Cells[Row, Col++] = item.ActorPhoneNumber;
+                            oSheetFirst.Cells[Row, Col++] = item.RoomNames;
+                            oSheetFirst.Cells[Row, Col++] = item.BuildingName;
+                            oSheetFirst.Cells[Row, Col++] = item.CreateTime.HasValue ? item.CreateTime.Value.ToShortDateStringInvariant() + " " + item.CreateTime.Value.ToShortTimeStringInvariant() : string.Empty;
+
+                            oSheetFirst.Range[oSheetFirst.Cells[Row,1],oSheetFirst.Cells[Row,5]].Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        }
+
+                        // Phone and room columns are forced to a plain number format, including the
+                        // header and title rows.
+                        oSheetFirst.Range[oSheetFirst.Cells[1, 2], oSheetFirst.Cells[Row, 3]].NumberFormat = "0";
+                        // Col is 6 after the last cell of the final row, so Col - 1 covers the five
+                        // data columns.
+                        oSheetFirst.Range[oSheetFirst.Cells[1, 1], oSheetFirst.Cells[Row, Col - 1]].Borders.LineStyle = XlLineStyle.xlContinuous;
+
+                        oExcel.Visible = false;
+                        // SaveCopyAs writes the file without changing the workbook's own path; marking
+                        // it saved then lets Quit close without a save prompt.
+                        oExcel.ActiveWorkbook.SaveCopyAs(path);
+                        oExcel.ActiveWorkbook.Saved = true;
                     }
-
-                    // Phone and room columns are forced to a plain number format, including the
-                    // header and title rows.
-                    oSheetFirst.Range[oSheetFirst.Cells[1, 2], oSheetFirst.Cells[Row, 3]].NumberFormat = "0";
-                    // Col is 6 after the last cell of the final row, so Col - 1 covers the five
-                    // data columns.
-                    oSheetFirst.Range[oSheetFirst.Cells[1, 1], oSheetFirst.Cells[Row, Col - 1]].Borders.LineStyle = XlLineStyle.xlContinuous;
-
-                    oExcel.Visible = false;
-                    // SaveCopyAs writes the file without changing the workbook's own path; marking
-                    // it saved then lets Quit close without a save prompt.
-                    oExcel.ActiveWorkbook.SaveCopyAs(path);
-                    oExcel.ActiveWorkbook.Saved = true;
-                    oExcel.Quit();
+                    finally
+                    {
+                        // Excel quits on a failed export too, without a save prompt, so no hidden
+                        // Excel is left running.
+                        oExcel.DisplayAlerts = false;
+                        oExcel.Quit();
+                    }
                 });
             }
             catch (Exception e)
