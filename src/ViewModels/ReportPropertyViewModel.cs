@@ -31,11 +31,13 @@ namespace SydeLix.MultiFamily.ViewModels
                 if (_searchText != value)
                 {
                     Set(ref _searchText, value);
-                    // CV is not null-checked here, unlike FilterType. Setting SearchText before
-                    // any load would throw; InitData does this when the value was not already
-                    // null.
-                    CV.Refresh();
-                    UpdateSerchResult();
+                    // CV is null-checked here, like FilterType, so setting SearchText before any
+                    // load only stores the value.
+                    if (CV != null)
+                    {
+                        CV.Refresh();
+                        UpdateSerchResult();
+                    }
                 }
             }
         }
@@ -103,7 +105,7 @@ namespace SydeLix.MultiFamily.ViewModels
             try
             {
                 // Clearing CV first empties the view while loading. Until CreateCVS runs, CV stays
-                // null, so a search or export in that gap would throw.
+                // null, so an export in that gap would throw.
                 CV = null;
                 IsBusy = true;
                 // لود سوابق
@@ -141,6 +143,7 @@ namespace SydeLix.MultiFamily.ViewModels
         }
         private void OnExcute_SearchKeyDownCommand(object param)
         {
+            if (CV == null) return;
             CV.Refresh();
             UpdateSerchResult();
         }
@@ -179,53 +182,62 @@ namespace SydeLix.MultiFamily.ViewModels
                         return;
                     }
 
-                    // ایجاد فایل جدید و گرفتن برگه اصلی
-                    var wb = excelApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                    var ws = (Worksheet)wb.Worksheets[1];
-                    ws.Name = BindingSvc.CurrentProperty.Name ?? "";
-                    // تنظیم متن و عرض ستون
-                    ws.Columns[1].ColumnWidth = 20; // Facility
-                    ws.Columns[2].ColumnWidth = 20; // Building
-                    ws.Columns[3].ColumnWidth = 50; // Issuedetail
-                    ws.Columns[4].ColumnWidth = 20; // Issueby
-                    ws.Columns[5].ColumnWidth = 15; // Issuedate
-
-                    // Row 1 holds the merged title. The post-increment on the merge call moves row
-                    // to 2 for the headers, and each item then takes row 3, 4 and so on.
-                    int row = 1, column = 1;
-                    // قرار دادن عنوان در
-                    ws.Cells[row, column] = ws.Name;
-                    // ادغام و تراز کردن
-                    var range = ws.Range[ws.Cells[row, column], ws.Cells[row++, 5]];
-                    range.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
-                    range.Merge();
-                    // قرار دادن عنوان جدول
-                    ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.FacilityHeader;
-                    ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.BuildingHeader;
-                    ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuedetailHeader;
-                    ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuebyHeader;
-                    ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuedateHeader;
-                    // تبدیل رویدادهای قفل به اکسل
-                    foreach (var o in filteredItems)
+                    try
                     {
-                        column = 1;
-                        ws.Cells[++row, column++] = o.FacilityName;
-                        ws.Cells[row, column++] = o.BuildingName;
-                        ws.Cells[row, column++] = o.PropertyOperation;
-                        ws.Cells[row, column++] = o.ActorName;
-                        ws.Cells[row, column++] = (o.CreateTime.HasValue) ? $"{o.CreateTime.Value.ToShortDateStringInvariant()} {o.CreateTime.Value.ToShortTimeStringInvariant()}" : "";
-                        var rangeRow = ws.Range[ws.Cells[row, 1], ws.Cells[row, 5]];
-                        rangeRow.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        // ایجاد فایل جدید و گرفتن برگه اصلی
+                        var wb = excelApp.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                        var ws = (Worksheet)wb.Worksheets[1];
+                        ws.Name = Commons.Util.ToSheetName(BindingSvc.CurrentProperty.Name) ?? ws.Name;
+                        // تنظیم متن و عرض ستون
+                        ws.Columns[1].ColumnWidth = 20; // Facility
+                        ws.Columns[2].ColumnWidth = 20; // Building
+                        ws.Columns[3].ColumnWidth = 50; // Issuedetail
+                        ws.Columns[4].ColumnWidth = 20; // Issueby
+                        ws.Columns[5].ColumnWidth = 15; // Issuedate
+
+                        // Row 1 holds the merged title. The post-increment on the merge call moves row
+                        // to 2 for the headers, and each item then takes row 3, 4 and so on.
+                        int row = 1, column = 1;
+                        // قرار دادن عنوان در
+                        ws.Cells[row, column] = ws.Name;
+                        // ادغام و تراز کردن
+                        var range = ws.Range[ws.Cells[row, column], ws.Cells[row++, 5]];
+                        range.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        range.Merge();
+                        // قرار دادن عنوان جدول
+                        ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.FacilityHeader;
+                        ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.BuildingHeader;
+                        ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuedetailHeader;
+                        ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuebyHeader;
+                        ws.Cells[row, column++] = SydeLix.MultiFamily.Properties.Resources.IssuedateHeader;
+                        // تبدیل رویدادهای قفل به اکسل
+                        foreach (var o in filteredItems)
+                        {
+                            column = 1;
+                            ws.Cells[++row, column++] = o.FacilityName;
+                            ws.Cells[row, column++] = o.BuildingName;
+                            ws.Cells[row, column++] = o.PropertyOperation;
+                            ws.Cells[row, column++] = o.ActorName;
+                            ws.Cells[row, column++] = (o.CreateTime.HasValue) ? $"{o.CreateTime.Value.ToShortDateStringInvariant()} {o.CreateTime.Value.ToShortTimeStringInvariant()}" : "";
+                            var rangeRow = ws.Range[ws.Cells[row, 1], ws.Cells[row, 5]];
+                            rangeRow.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        }
+                        // افزودن استایل جدول
+                        var rngTable = ws.Range[ws.Cells[1, 1], ws.Cells[row, column - 1]];
+                        rngTable.Borders.LineStyle = XlLineStyle.xlContinuous;
+                        excelApp.Visible = false;
+                        // SaveCopyAs writes to the chosen path without renaming the workbook. Marking
+                        // it Saved lets Quit close without a save prompt.
+                        excelApp.ActiveWorkbook.SaveCopyAs(path);
+                        excelApp.ActiveWorkbook.Saved = true;
                     }
-                    // افزودن استایل جدول
-                    var rngTable = ws.Range[ws.Cells[1, 1], ws.Cells[row, column - 1]];
-                    rngTable.Borders.LineStyle = XlLineStyle.xlContinuous;
-                    excelApp.Visible = false;
-                    // SaveCopyAs writes to the chosen path without renaming the workbook. Marking
-                    // it Saved lets Quit close without a save prompt.
-                    excelApp.ActiveWorkbook.SaveCopyAs(path);
-                    excelApp.ActiveWorkbook.Saved = true;
-                    excelApp.Quit();
+                    finally
+                    {
+                        // Excel quits on a failed export too, without a save prompt, so no hidden
+                        // Excel is left running.
+                        excelApp.DisplayAlerts = false;
+                        excelApp.Quit();
+                    }
                 });
             }
             catch (Exception ex)
