@@ -42,12 +42,14 @@ namespace SydeLix.MultiFamily.ViewModels
                 {
                     Set(ref _searchText, value);
 
-                    // CV is dereferenced without a null check, so setting search text must wait
-                    // until a view exists. InitData sets it to null, which skips this branch only
-                    // when the text is already null.
-                    CV.Refresh();
+                    // Search text can change before a view exists, when CV is still null; the
+                    // filter picks up the text once the view is created.
+                    if (CV != null)
+                    {
+                        CV.Refresh();
 
-                    UpdateSerchResult();
+                        UpdateSerchResult();
+                    }
                 }
             }
         }
@@ -194,6 +196,9 @@ namespace SydeLix.MultiFamily.ViewModels
         }
         void OnExcute_SearchKeyDownCommand(object param)
         {
+            if (CV == null)
+                return;
+
             CV.Refresh();
             UpdateSerchResult();
         }
@@ -254,69 +259,78 @@ namespace SydeLix.MultiFamily.ViewModels
                         return;
                     }
 
-                    var workbook = app.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
-                    var worksheet = (Worksheet)workbook.Worksheets[1];
-
-                    // Uses the property name as the sheet name, falling back to an empty string
-                    // when it is null.
-                    worksheet.Name = BindingSvc.CurrentProperty.Name ?? "";
-
-                    worksheet.Columns[1, Type.Missing].ColumnWidth = 20;
-                    worksheet.Columns[2, Type.Missing].ColumnWidth = 20;
-                    worksheet.Columns[3, Type.Missing].ColumnWidth = 20;
-                    worksheet.Columns[4, Type.Missing].ColumnWidth = 10;
-                    worksheet.Columns[5, Type.Missing].ColumnWidth = 50;
-                    worksheet.Columns[6, Type.Missing].ColumnWidth = 15;
-
-                    int rowIndex = 1;
-                    int colIndex = 1;
-                    // Row 1 holds the sheet name as a title merged across the six data columns.
-                    // The post-increment in the range moves rowIndex to 2 for the header row.
-                    worksheet.Cells[rowIndex, colIndex] = worksheet.Name;
-
-                    var titleRange = worksheet.Range[worksheet.Cells[rowIndex, colIndex], worksheet.Cells[rowIndex++, 6]];
-                    titleRange.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
-                    titleRange.Merge();
-
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.StaffNameHeader;
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.StaffTypeHeader;
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.PhonenumberHeader;
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.ConsumerTypeHeader;
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.IssuedetailHeader;
-                    worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.IssuedateHeader;
-
-                    foreach (var m in filteredItems)
+                    try
                     {
-                        colIndex = 1;
-                        rowIndex++;
+                        var workbook = app.Workbooks.Add(XlWBATemplate.xlWBATWorksheet);
+                        var worksheet = (Worksheet)workbook.Worksheets[1];
 
-                        worksheet.Cells[rowIndex, colIndex++] = m.ActorName;
-                        worksheet.Cells[rowIndex, colIndex++] = m.StaffRole;
-                        worksheet.Cells[rowIndex, colIndex++] = m.ActorPhoneNumber;
-                        worksheet.Cells[rowIndex, colIndex++] = m.Application;
-                        worksheet.Cells[rowIndex, colIndex++] = m.StaffOperation;
-                        worksheet.Cells[rowIndex, colIndex++] = m.CreateTime.HasValue ? m.CreateTime.Value.ToShortDateStringInvariant() + " " + m.CreateTime.Value.ToShortTimeStringInvariant() : "";
+                        // Uses the property name as the sheet name, as far as Excel accepts it, and
+                        // keeps the default name when nothing is left.
+                        worksheet.Name = Commons.Util.ToSheetName(BindingSvc.CurrentProperty.Name) ?? worksheet.Name;
 
-                        worksheet.Range[worksheet.Cells[rowIndex, 1], worksheet.Cells[rowIndex, 6]].Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        worksheet.Columns[1, Type.Missing].ColumnWidth = 20;
+                        worksheet.Columns[2, Type.Missing].ColumnWidth = 20;
+                        worksheet.Columns[3, Type.Missing].ColumnWidth = 20;
+                        worksheet.Columns[4, Type.Missing].ColumnWidth = 10;
+                        worksheet.Columns[5, Type.Missing].ColumnWidth = 50;
+                        worksheet.Columns[6, Type.Missing].ColumnWidth = 15;
+
+                        int rowIndex = 1;
+                        int colIndex = 1;
+                        // Row 1 holds the sheet name as a title merged across the six data columns.
+                        // The post-increment in the range moves rowIndex to 2 for the header row.
+                        worksheet.Cells[rowIndex, colIndex] = worksheet.Name;
+
+                        var titleRange = worksheet.Range[worksheet.Cells[rowIndex, colIndex], worksheet.Cells[rowIndex++, 6]];
+                        titleRange.Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        titleRange.Merge();
+
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.StaffNameHeader;
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.StaffTypeHeader;
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.PhonenumberHeader;
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.ConsumerTypeHeader;
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.IssuedetailHeader;
+                        worksheet.Cells[rowIndex, colIndex++] = Properties.Resources.IssuedateHeader;
+
+                        foreach (var m in filteredItems)
+                        {
+                            colIndex = 1;
+                            rowIndex++;
+
+                            worksheet.Cells[rowIndex, colIndex++] = m.ActorName;
+                            worksheet.Cells[rowIndex, colIndex++] = m.StaffRole;
+                            worksheet.Cells[rowIndex, colIndex++] = m.ActorPhoneNumber;
+                            worksheet.Cells[rowIndex, colIndex++] = m.Application;
+                            worksheet.Cells[rowIndex, colIndex++] = m.StaffOperation;
+                            worksheet.Cells[rowIndex, colIndex++] = m.CreateTime.HasValue ? m.CreateTime.Value.ToShortDateStringInvariant() + " " + m.CreateTime.Value.ToShortTimeStringInvariant() : "";
+
+                            worksheet.Range[worksheet.Cells[rowIndex, 1], worksheet.Cells[rowIndex, 6]].Cells.HorizontalAlignment = XlHAlign.xlHAlignLeft;
+                        }
+
+                        // Forcing a plain number format on the phone column stops Excel from showing
+                        // long digit strings in scientific notation.
+                        var phoneRange = worksheet.Range[worksheet.Cells[1, 3], worksheet.Cells[rowIndex, 3]];
+                        phoneRange.NumberFormat = "0";
+
+                        // colIndex is 7 after the last column is written, so colIndex - 1 makes the
+                        // bordered range span columns 1 to 6 from the title down to the last data row.
+                        var range = worksheet.Range[worksheet.Cells[1, 1], worksheet.Cells[rowIndex, colIndex - 1]];
+                        range.Borders.LineStyle = XlLineStyle.xlContinuous;
+
+                        app.Visible = false;
+
+                        // SaveCopyAs writes to the path the user picked. Marking the workbook Saved
+                        // then lets Quit close Excel without a save prompt.
+                        app.ActiveWorkbook.SaveCopyAs(path);
+                        app.ActiveWorkbook.Saved = true;
                     }
-
-                    // Forcing a plain number format on the phone column stops Excel from showing
-                    // long digit strings in scientific notation.
-                    var phoneRange = worksheet.Range[worksheet.Cells[1, 3], worksheet.Cells[rowIndex, 3]];
-                    phoneRange.NumberFormat = "0";
-
-                    // colIndex is 7 after the last column is written, so colIndex - 1 makes the
-                    // bordered range span columns 1 to 6 from the title down to the last data row.
-                    var range = worksheet.Range[worksheet.Cells[1, 1], worksheet.Cells[rowIndex, colIndex - 1]];
-                    range.Borders.LineStyle = XlLineStyle.xlContinuous;
-
-                    app.Visible = false;
-
-                    // SaveCopyAs writes to the path the user picked. Marking the workbook Saved
-                    // then lets Quit close Excel without a save prompt.
-                    app.ActiveWorkbook.SaveCopyAs(path);
-                    app.ActiveWorkbook.Saved = true;
-                    app.Quit();
+                    finally
+                    {
+                        // Excel quits on a failed export too, without a save prompt, so no hidden
+                        // Excel is left running.
+                        app.DisplayAlerts = false;
+                        app.Quit();
+                    }
                 });
             }
             catch (Exception exc)
