@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using CommonServiceLocator;
 
 namespace SydeLix.MultiFamily.ViewModels
@@ -141,59 +140,54 @@ namespace SydeLix.MultiFamily.ViewModels
         #region State
 
         /// <summary>
-        /// The body runs on a thread-pool task and returns at once, so the caller's Set runs before
-        /// the other flags are cleared and the refresh happens later.
+        /// The body runs on the calling thread and clears the other flags before refreshing, so a
+        /// refresh that throws reaches the caller with the other flags already cleared.
         /// </summary>
         private void ChangeType(reportType value)
         {
-
-            Task.Factory.StartNew(
-                async () =>
-                {
-                    // Recorded before the switch so the chosen type is stored even if a refresh
-                    // call throws.
-                    _currentType = value;
-                    switch (value)
+            // Recorded before the switch so the chosen type is stored even if a refresh
+            // call throws.
+            _currentType = value;
+            switch (value)
+            {
+                case reportType.KEY:
                     {
-                        case reportType.KEY:
-                            {
-                                ReportKeyVM.Refresh();
-                                // Setting these to false does not call back into ChangeType,
-                                // because the setters switch only on true, so the clearing cannot
-                                // recurse.
-                                IsCheckedMobile = false;
-                                IsCheckedProperty = false;
-                                IsCheckedStaff = false;
-                                break;
-                            }
-
-                        case reportType.PROPERTY:
-                            {
-                                ReportPropertyVM.Refresh();
-                                IsCheckedIssueKey = false;
-                                IsCheckedMobile = false;
-                                IsCheckedStaff = false;
-                                break;
-                            }
-
-                        case reportType.STAFF:
-                            {
-                                ReportStaffVM.Refresh();
-                                IsCheckedIssueKey = false;
-                                IsCheckedMobile = false;
-                                IsCheckedProperty = false;
-                                break;
-                            }
-
-                        // Same pattern as the other cases, without a block.
-                        case reportType.MOBILE:
-                            ReportMobileVM.Refresh();
-                            IsCheckedIssueKey = false;
-                            IsCheckedProperty = false;
-                            IsCheckedStaff = false;
-                            break;
+                        // Setting these to false does not call back into ChangeType,
+                        // because the setters switch only on true, so the clearing cannot
+                        // recurse.
+                        IsCheckedMobile = false;
+                        IsCheckedProperty = false;
+                        IsCheckedStaff = false;
+                        ReportKeyVM.Refresh();
+                        break;
                     }
-                });
+
+                case reportType.PROPERTY:
+                    {
+                        IsCheckedIssueKey = false;
+                        IsCheckedMobile = false;
+                        IsCheckedStaff = false;
+                        ReportPropertyVM.Refresh();
+                        break;
+                    }
+
+                case reportType.STAFF:
+                    {
+                        IsCheckedIssueKey = false;
+                        IsCheckedMobile = false;
+                        IsCheckedProperty = false;
+                        ReportStaffVM.Refresh();
+                        break;
+                    }
+
+                // Same pattern as the other cases, without a block.
+                case reportType.MOBILE:
+                    IsCheckedIssueKey = false;
+                    IsCheckedProperty = false;
+                    IsCheckedStaff = false;
+                    ReportMobileVM.Refresh();
+                    break;
+            }
         }
 
         #endregion
