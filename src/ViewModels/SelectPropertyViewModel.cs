@@ -42,8 +42,8 @@ namespace SydeLix.MultiFamily.ViewModels
                     Set(ref _SearchKeyword, value);
 
                     // CV is null until CreateCvs has run, so typing before the first load
-                    // completes throws here.
-                    CV.Refresh();
+                    // completes skips the view refresh.
+                    CV?.Refresh();
                     UpdateSerchResult();
                 }
             }
@@ -155,10 +155,21 @@ namespace SydeLix.MultiFamily.ViewModels
             // category page is navigated to only after the refresh finishes.
             BindingSvc.CurrentProperty = property;
 
-            await BindingSvc.RefreshProperty(BindingSvc.CurrentProperty.HotelId);
-            // IsBusy is reset only on the normal path; an exception from RefreshProperty leaves it
-            // true.
-            IsBusy = false;
+            try
+            {
+                await BindingSvc.RefreshProperty(BindingSvc.CurrentProperty.HotelId);
+            }
+            catch (Exception ex)
+            {
+                // A failed refresh is logged and shown as an error, and no navigation happens.
+                L.Error(L.T.APP, ex.ToString());
+                PopupManagerInstance.ShowError();
+                return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
 
             Messenger.Default.Send<NavigationPageType>(NavigationPageType.VIEW_CATEGORY);
         }
@@ -200,7 +211,7 @@ namespace SydeLix.MultiFamily.ViewModels
 
         private void OnExcute_SearchKeyDownCommand(object param)
         {
-            CV.Refresh();
+            CV?.Refresh();
             UpdateSerchResult();
         }
 
@@ -342,12 +353,12 @@ namespace SydeLix.MultiFamily.ViewModels
                 this.IsErrorSearchText = true;
                 this.SearchVisibility = Visibility.Collapsed;
                 this.SearchEmptyVisibility = Visibility.Collapsed;
-                CV.Refresh();
+                CV?.Refresh();
             }
             else
             {
                 this.SearchResult = SearchKeyword;
-                CV.Refresh();
+                CV?.Refresh();
                 // This count trims only the keyword, not the name, while Filter trims both, so in
                 // rare cases it can differ from the number of rows shown.
                 this.SearchResultCount = BindingSvc.Properties.Where(o => o.Name.ToLower().Contains(SearchResult.ToLower().Trim())).Count();
