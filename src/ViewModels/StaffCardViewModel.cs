@@ -416,11 +416,15 @@ namespace SydeLix.MultiFamily.ViewModels
                     new CalendarDateRange(DateTime.MinValue, DateTime.Now.Date.AddSeconds(-1)),
                 };
 
-                // The period starts one hour before now, truncated to the hour, and lasts one day.
+                // The period starts one hour before now, but not before today's midnight,
+                // truncated to the hour, and lasts one day.
                 // For example, at 14:37 check-in is 13:00 today and check-out is 13:00 tomorrow.
                 // CheckIn is assigned first because the CheckOut setter rejects values before
                 // CheckIn.
-                var temp = DateTime.Now.AddHours(-1);
+                var now = DateTime.Now;
+                var temp = now.AddHours(-1);
+                if (temp.Date < now.Date)
+                    temp = now.Date;
                 CheckIn = new DateTime(temp.Year, temp.Month, temp.Day, temp.Hour, 0, 0);
                 CheckOut = CheckIn.Value.AddDays(1);
 
@@ -503,7 +507,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 IsAllCheckCommondoor = UseSlimKey;
                 if (UseSlimKey )
                 {
-                    CommonDoors.ForEach(it=> it.IsSelected = true);
+                    CommonDoors?.ForEach(it=> it.IsSelected = true);
                 }
             }
             else
