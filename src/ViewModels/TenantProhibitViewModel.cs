@@ -237,6 +237,9 @@ namespace SydeLix.MultiFamily.ViewModels
                 return;
             }
 
+            // validate check-in/check-out
+            if (!CheckIn.HasValue || !CheckOut.HasValue) return;
+
             var bid = SelectedBuilding.Id;
             // Id "0" stands for all buildings; the request then carries the id of the last
             // building in Buildings instead.
@@ -260,9 +263,8 @@ namespace SydeLix.MultiFamily.ViewModels
                 var card = new CardTenantProhibit(m.HotelId, m.CardNo);
                 card.SetAction(m.Action);
                 card.SetProhibitCard(m.Numbers);
-                // The card gets the window in UTC. CheckIn and CheckOut are set by InitData and
-                // are never cleared by the shown code, so the .Value reads here assume they still
-                // hold values.
+                // The card gets the window in UTC. CheckIn and CheckOut are checked for values
+                // before the request is sent.
                 card.SetTime(CheckIn.Value.ToUniversalTime(), CheckOut.Value.ToUniversalTime());
 
                 var result = CardModuleManager.Instance.Write(card);
