@@ -91,15 +91,26 @@ namespace SydeLix.MultiFamily.ViewModels
             (_RefreshCommand = new RelayCommand(OnExcute_RefreshCommand));
 
         /// <summary>
-        /// async void: an exception from the refresh skips the IsBusy reset and leaves the view
-        /// marked busy.
+        /// async void: an exception from the refresh is logged and shown as an error, and IsBusy is
+        /// always reset.
         /// </summary>
         private async void OnExcute_RefreshCommand()
         {
             IsBusy = true;
-            // Reloads the current property by its HotelId, passing true as the second argument.
-            await BindingSvc.RefreshProperty(BindingSvc.CurrentProperty.HotelId, true);
-            IsBusy = false;
+            try
+            {
+                // Reloads the current property by its HotelId, passing true as the second argument.
+                await BindingSvc.RefreshProperty(BindingSvc.CurrentProperty.HotelId, true);
+            }
+            catch (System.Exception ex)
+            {
+                L.Error(L.T.APP, ex.ToString());
+                PopupManagerInstance.ShowError();
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }
