@@ -21,7 +21,7 @@ using Xunit;
 using static SydeLix.MultiFamily.Tests.ApiFixture;
 using Page = Enums.NavigationPageType;
 
-// The booking calendar and key issuing (issue 8). Under Mono every view-model method that sets
+// The booking calendar and key issuing. Under Mono every view-model method that sets
 // IsBusy (MainViewModel.IsLoading names Application), shows a popup, or names CalendarDateRange
 // cannot run, and IssueKeyCard/MobileViewModel and EditReservationViewModel cannot even be built.
 // So the calendar is driven through its commands where they name no WPF type, and the rest through
@@ -421,7 +421,7 @@ namespace SydeLix.MultiFamily.Tests
         }
     }
 
-    /// <summary>The PIN tab's mends. Everything that uses them names CalendarDateRange, so they are
+    /// <summary>The PIN tab's own rules. Everything that uses them names CalendarDateRange, so they are
     /// checked on the compiled class.</summary>
     public class PinTabTests
     {

@@ -15,7 +15,7 @@ using Xunit;
 using static Enums;
 using static SydeLix.MultiFamily.Tests.ApiFixture;
 
-// The property tree screens (issue 7): property list, category page, buildings, floors, rooms and
+// The property tree screens: property list, category page, buildings, floors, rooms and
 // a room's detail. Each job runs through its view model where that path names no WPF type (the
 // form handlers, the staging lists, the rename dialogs); the commands that set IsBusy reach
 // MainViewModel.IsLoading, which names Application, so for those the test makes the server and

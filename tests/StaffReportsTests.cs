@@ -17,7 +17,7 @@ using SydeLix.MultiFamily.ViewModels;
 using Xunit;
 using static SydeLix.MultiFamily.Tests.ApiFixture;
 
-// Staff, staff cards and tenant prohibit cards (issue 9), past the server calls WebJobsTests covers.
+// Staff, staff cards and tenant prohibit cards, past the server calls WebJobsTests covers.
 // What runs under Mono: StaffViewModel and TenantProhibitViewModel load, but IsBusy (MainViewModel's
 // IsLoading names Application) and every PopupManager call fail. StaffCardViewModel and the four
 // Report*ViewModel classes don't load at all (fields of CalendarDateRange / Visibility types), so the
