@@ -1,7 +1,8 @@
 // Left out of the build (see the README): the first commit's own card-read dialog text and
 // PMS card-read reply. They use an API that nothing in this project has (BindingData, _TA/_T,
 // Background, card classes under other names, resource names no designer declares). Kept
-// unchanged; CardReadViewModel.2.cs reads the card and CardProces (.3.cs) answers the PMS.
+// unchanged; CardReadViewModel.ReadCommand.cs reads the card and CardProces
+// (CardReadViewModel.PmsCardRead.cs) answers the PMS.
 using System;
 using System.Collections;
 using System.Collections.Generic;
