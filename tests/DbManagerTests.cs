@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Data.SQLite;
 using System.Linq;
 using System.Threading.Tasks;
 using SydeLix.MultiFamily.Database;
@@ -14,6 +15,20 @@ namespace SydeLix.MultiFamily.Tests
     public class DbManagerTests
     {
         public DbManagerTests() => TestEnv.Init();
+
+        [Fact]
+        public void Creating_the_database_while_another_program_writes_to_it_reports_failure()
+        {
+            // The file path as DbManager builds it; the other writer holds the write lock.
+            using (var other = new SQLiteConnection($"Data Source={Global.DATA_PATH_PREFIX}data\\sydelix_multifamily.db;Default Timeout=1"))
+            {
+                other.Open();
+                new SQLiteCommand("BEGIN IMMEDIATE", other).ExecuteNonQuery();
+                Assert.False(DbManager.Instance.CreateDB(""));
+                new SQLiteCommand("ROLLBACK", other).ExecuteNonQuery();
+            }
+            Assert.True(DbManager.Instance.CreateDB(""));
+        }
 
         [Fact]
         public async Task Settings_written_by_UpSert_are_read_back_over_the_current_ones()
@@ -62,7 +77,17 @@ namespace SydeLix.MultiFamily.Tests
             var end = start.AddHours(20);
             Assert.True(await db.InsertBooking("bk-1", "b-9", start, end, DateTime.Now, DateTime.Now, "u-1", "r-1", "101", "Lee", "+821011112222", "lee@example.com", "late"));
 
+            // Every connection a read opens is closed when its reader is.
+            var open = new HashSet<object>();
+            SQLiteConnectionEventHandler count = (s, e) =>
+            {
+                if (e.EventType == SQLiteConnectionEventType.Opened) open.Add(s);
+                if (e.EventType == SQLiteConnectionEventType.Closed) open.Remove(s);
+            };
+            SQLiteConnection.Changed += count;
             var read = (await db.GetBooking("b-9", "r-1")).Single();
+            SQLiteConnection.Changed -= count;
+            Assert.Empty(open);
             Assert.Equal("bk-1", read.Id);
             Assert.Equal("101", read.Room.Name);
             Assert.Equal(start, read.CheckIn);

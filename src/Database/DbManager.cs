@@ -156,7 +156,7 @@ namespace SydeLix.MultiFamily.Database
                             });
                             transaction.Commit();
                         }
-                        CreateTable();
+                        CreateTable().Wait();
                         return true;
                     }
                 }
@@ -167,7 +167,7 @@ namespace SydeLix.MultiFamily.Database
                     // A fresh file has user_version 0. CreateTable sets the version along with the
                     // tables.
                     SQLiteConnection.CreateFile(_sdbFilePath);
-                    CreateTable();
+                    CreateTable().Wait();
                     return true;
                 }
             }
@@ -180,11 +180,11 @@ namespace SydeLix.MultiFamily.Database
 
         /// <summary>
         /// This creates any missing table and stamps user_version. Existing tables are left
-        /// untouched.
+        /// untouched. A failure reaches CreateDB, and the connection is disposed either way.
         /// </summary>
-        private async void CreateTable()
+        private async Task CreateTable()
         {
-            SQLiteConnection connection = CreateConnection();
+            using SQLiteConnection connection = CreateConnection();
             SQLiteTransaction transaction = connection.BeginTransaction();
             // The new version number is written in the same transaction as the table creation, so
             // a later start will not repeat the drop.
@@ -314,13 +314,14 @@ namespace SydeLix.MultiFamily.Database
                         }
                     }
                     // The reader is returned while its connection is still open, and the caller
-                    // must close the reader.
-                    return await cmd.ExecuteReaderAsync() as SQLiteDataReader;
+                    // must close the reader, which closes the connection too.
+                    return await cmd.ExecuteReaderAsync(CommandBehavior.CloseConnection) as SQLiteDataReader;
                 }
             }
             catch (Exception e)
             {
                 L.Debug(L.T.SQL, $"Exception ExecuteNotQuery ({e})");
+                if (connection != null) CloseConnection(connection);
                 // Any failure returns null, so callers check for null before reading.
                 return null;
             }
@@ -704,7 +705,7 @@ namespace SydeLix.MultiFamily.Database
                     new SQLiteParameter("@roomname", roomName),
                     new SQLiteParameter("@demand", demand)
                 };
-                await ExecuteNonQuery(connection, q, paramList);
+                if (!await ExecuteNonQuery(connection, q, paramList)) return false;
 
                 q = $"INSERT INTO tb_User (id, name, email, phone) VALUES (@id, @name, @email, @phone);";
                 paramList = new List<SQLiteParameter>
@@ -714,7 +715,7 @@ namespace SydeLix.MultiFamily.Database
                     new SQLiteParameter("@email", email),
                     new SQLiteParameter("@phone", phone)
                 };
-                await ExecuteNonQuery(connection, q, paramList);
+                if (!await ExecuteNonQuery(connection, q, paramList)) return false;
 
                 transaction.Commit();
                 return true;
@@ -749,7 +750,7 @@ namespace SydeLix.MultiFamily.Database
                             new SQLiteParameter("@updated", DateTime.Now),
                             new SQLiteParameter("@demand", demand)
                         };
-                    await ExecuteNonQuery(connection, updateQuery, paramList);
+                    if (!await ExecuteNonQuery(connection, updateQuery, paramList)) return false;
                 }
 
                 var booking = await GetDataReaderQueryAsync("select * from tb_Booking where id = @id",
@@ -775,7 +776,7 @@ namespace SydeLix.MultiFamily.Database
                                 new SQLiteParameter("@id", userid)
                             };
 
-                    await ExecuteNonQuery(connection, q5, paramList);
+                    if (!await ExecuteNonQuery(connection, q5, paramList)) return false;
                 }
                 transaction.Commit();
                 return true;
