@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using SydeLix.MultiFamily.Database;
 using SydeLix.MultiFamily.Models;
@@ -483,6 +484,36 @@ namespace SydeLix.MultiFamily.Tests
             Assert.True(found);
             Assert.Equal(new ushort[] { 0x1234, 0xABCD }, history.Items.Select(i => i.Number).OrderBy(n => n));
             Assert.All(history.Items, i => Assert.Equal(card.cardNo, i.cardNo));
+
+            // A server that reports more entries than it returns: paging ends at the empty page.
+            var port = FreePort();
+            var liar = new HttpListener();
+            liar.Prefixes.Add($"http://127.0.0.1:{port}/v2/");
+            liar.Start();
+            _ = Task.Run(async () =>
+            {
+                while (liar.IsListening)
+                {
+                    var c = await liar.GetContextAsync();
+                    var items = c.Request.QueryString["offset"] == null ? "{},{}" : "";
+                    var body = Encoding.UTF8.GetBytes("{\"total\":5,\"items\":[" + items + "]}");
+                    c.Response.OutputStream.Write(body, 0, body.Length);
+                    c.Response.Close();
+                }
+            });
+            try
+            {
+                Settings.Default.BaseURL = $"http://127.0.0.1:{port}/v2/";
+                ServerManager.DeleteInstance();
+                var paging = Sm.GetTenantProhibitCard(hotel.HotelId);
+                Assert.Same(paging, await Task.WhenAny(paging, Task.Delay(10000)));
+                Assert.Equal(2, paging.Result.Item2.Items.Count);
+            }
+            finally
+            {
+                liar.Close();
+                Init();
+            }
         }
     }
 

@@ -1832,15 +1832,14 @@ namespace SydeLix.MultiFamily.Service
                 // d is the offset for the next page: the number of items collected so far, capped
                 // at total, so the loop cannot ask beyond the cap.
                 var d = Math.Min(result.Item2.Items.Count, total);
-                // Pages are fetched until enough items arrive. If a page comes back empty, d stays
-                // the same and the same offset is requested again.
+                // Pages are fetched until enough items arrive, or until a page comes back empty.
                 while (d < total)
                 {
                     var r = await GetTenantProhibitCard(hotelId, d);
-                    if (!r.Item1)
+                    if (!r.Item1 || r.Item2!.Items.Count == 0)
                     {
-                        // A failed later page stops paging. The partial list gathered so far is
-                        // still returned with success = true.
+                        // A failed or empty later page stops paging. The partial list gathered so
+                        // far is still returned with success = true.
                         break;
                     }
                     result.Item2!.Items.AddRange(r.Item2!.Items);
