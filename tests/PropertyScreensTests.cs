@@ -135,8 +135,12 @@ namespace SydeLix.MultiFamily.Tests
                 new List<CommonDoorModel> { new CommonDoorModel { Name = "A gate" } }, building.BuildTypeId)).Item1);
             await Bds.RefreshCommonRooms(hotel);
             var vm = InKorean(() => Vm<EditPropertyViewModel>());
+            vm.Country = Bds.Countries.Single(c => c._code == "JP"); // the form last showed another country
+            var changed = new List<string>();
+            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             Messenger.Default.Send(new UpdateVMMessage(hotel), NavigationPageType.EDIT_PROPERTY);
+            Assert.Contains(nameof(vm.Country), changed); // the country selector follows the property
             Assert.False(vm.IsNew);
             Assert.Equal(hotel.Name, vm.Name);
             Assert.Equal("Lobby", vm.CommonDoors.Single().Name); // the building's door is not the property's

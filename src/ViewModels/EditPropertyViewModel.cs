@@ -26,17 +26,13 @@ namespace SydeLix.MultiFamily.ViewModels
         
 
         private Country _country;
-        /// <summary>
-        /// Unlike the other properties this setter raises no change notification itself; the bound
-        /// view sees only the time-zone changes made by SelectTimezone.
-        /// </summary>
         public Country Country
         {
             get { return _country; }
             // Setting the country always rebuilds the time-zone list and picks its first entry, so
             // a time zone chosen earlier is lost whenever the country changes.
             set { 
-                this._country = value;
+                this.Set(ref this._country, value, "Country");
                 SelectTimezone();
             }
         }
@@ -360,8 +356,7 @@ namespace SydeLix.MultiFamily.ViewModels
                     {
                         // A failed or missing response is read as a server message; code "409"
                         // means another property already has this name.
-                        var x = ServerManager.JsonDeserialize<ResponseMessage>(response?.Content);
-                        if (x.Code.Equals("409"))
+                        if (ServerManager.GetInstance().GetErrorCode(response) == "409")
                         {
                             PopupManager.Instance.ShowMessage(Resources.ErrorSameNameHotelMessage);
                         }
@@ -398,8 +393,7 @@ namespace SydeLix.MultiFamily.ViewModels
                     }
                     else
                     {
-                        var x = ServerManager.JsonDeserialize<ResponseMessage>(response?.Content);
-                        if (x.Code.Equals("409"))
+                        if (ServerManager.GetInstance().GetErrorCode(response) == "409")
                         {
                             PopupManager.Instance.ShowMessage(Resources.ErrorSameNameHotelMessage);
                         }
