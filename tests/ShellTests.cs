@@ -120,6 +120,11 @@ namespace SydeLix.MultiFamily.Tests
             terminal = new Terminal();
             terminal.Send("LA|DA261214|TI101010|");
             Assert.Matches(@"^LA\|DA\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\|$", terminal.Reply());
+            // A message split across two reads, and two messages in one read, are each answered.
+            terminal.Write("\x02LA");
+            Thread.Sleep(300);
+            terminal.Write("|\x03\x02LA|\x03\x02LA|\x03");
+            for (var i = 0; i < 3; i++) Assert.StartsWith("LA|DA", terminal.Reply());
 
             terminal.Dispose();
             Settings.Default.Device = "desk7";
@@ -462,9 +467,11 @@ namespace SydeLix.MultiFamily.Tests
                 }
             }
 
-            public void Send(string body)
+            public void Send(string body) => Write(FidelioParser.Create(body));
+
+            public void Write(string text)
             {
-                var bytes = Encoding.UTF8.GetBytes(FidelioParser.Create(body));
+                var bytes = Encoding.UTF8.GetBytes(text);
                 stream.Write(bytes, 0, bytes.Length);
             }
 

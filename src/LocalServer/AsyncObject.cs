@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Text;
 
 namespace SydeLix.MultiFamily.LocalServer
 {
@@ -7,6 +8,9 @@ namespace SydeLix.MultiFamily.LocalServer
         internal Socket _socket { get; private set; }
         internal readonly int _bufferSize;
         internal byte[] _buffer { get; private set; }
+        // What has been read of a message whose ETX has not arrived yet.
+        internal readonly StringBuilder _pending = new StringBuilder();
+        internal readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
 
         public AsyncObject(Socket socket, int bufferSize)
         {

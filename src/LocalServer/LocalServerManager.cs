@@ -207,6 +207,24 @@ namespace SydeLix.MultiFamily.LocalServer
         }
 
 
+        /// <summary>
+        /// Adds the bytes read to what this socket already holds and hands each complete message,
+        /// up to its ETX, to ReceiveData; a message split across reads waits for its rest.
+        /// </summary>
+        private void ReceiveFrames(AsyncObject ao, int count)
+        {
+            var chars = new char[count];
+            ao._pending.Append(chars, 0, ao._decoder.GetChars(ao._buffer, 0, count, chars, 0));
+            var text = ao._pending.ToString();
+            int end;
+            while ((end = text.IndexOf('\x03')) >= 0)
+            {
+                ReceiveData(text.Substring(0, end + 1));
+                text = text.Substring(end + 1);
+            }
+            ao._pending.Clear().Append(text);
+        }
+
         private void ReceiveData(string text)
         {
             L.Debug(L.T.LS, "[RECV] : " + text);
@@ -388,8 +406,7 @@ namespace SydeLix.MultiFamily.LocalServer
                     }
                     else
                     {
-                        var recv = Encoding.UTF8.GetString(ao._buffer, 0, count);
-                        ReceiveData(recv);
+                        ReceiveFrames(ao, count);
 
                         ao.ClearBuffer();
                         ao._socket.BeginReceive(ao._buffer, 0, ao._bufferSize, SocketFlags.None, ReceivedDataCallback, ao);
@@ -443,8 +460,7 @@ namespace SydeLix.MultiFamily.LocalServer
                 }
                 else
                 {
-                    var recv = Encoding.UTF8.GetString(ao._buffer, 0, count);
-                    ReceiveData(recv);
+                    ReceiveFrames(ao, count);
 
                     ao.ClearBuffer();
                     s.BeginReceive(ao._buffer, 0, ao._bufferSize, SocketFlags.None, ServerReceivedDataCallback, ao);
