@@ -198,9 +198,10 @@ namespace SydeLix.MultiFamily.ViewModels {
             try {
                 IsBusy = true;
                 var isError = false;
-                foreach (var item in HouseList.Where(o => o.Item3)) {
-                    // Staged rows keep Item3 set after a successful post. Create is expected to
-                    // run only once before navigating away, otherwise they would be posted again.
+                var added = false;
+                foreach (var item in HouseList.Where(o => o.Item3).ToList()) {
+                    // A posted row is no longer marked as staged, so creating again after a
+                    // failure sends only the rest.
                     var request = await ServerManager.GetInstance().RequestRoomAdd(CurrentFloor.PropertyId,
                         CurrentFloor.BuildingId, CurrentFloor.Id, item.Item1);
                     if (!request) {
@@ -208,11 +209,13 @@ namespace SydeLix.MultiFamily.ViewModels {
                         isError = true;
                         break;
                     }
+                    HouseList[HouseList.IndexOf(item)] = new Tuple<string, string, bool>(item.Item1, item.Item2, false);
+                    added = true;
                 }
 
                 if (!isError) {
                     // With nothing staged, create does nothing and stays on this page.
-                    if (HouseList.Where(o => o.Item3).Count() > 0) {
+                    if (added) {
                         await BindingSvc.RefreshRooms(CurrentFloor.BuildingId, CurrentFloor.Id);
                         PopupManagerInstance.ShowMessage(
                             string.Format(Resources.RoomAddComplete, CurrentFloor.Name),
