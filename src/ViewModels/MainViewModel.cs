@@ -181,10 +181,10 @@ namespace SydeLix.MultiFamily.ViewModels
                         };
 
                         var task = server.RequestSession();
-                        // Only a missing response or a 5xx status discards the saved session and
-                        // returns to the login screen. Every other status, including 4xx, is
-                        // treated as a success and sends LoginMessage(true).
-                        if (task.Result == null || (int)task.Result.StatusCode >= 500)
+                        // A missing response or a 4xx or 5xx status discards the saved session
+                        // and returns to the login screen. Every other status, including 0 (no
+                        // answer), is treated as a success and sends LoginMessage(true).
+                        if (task.Result == null || (int)task.Result.StatusCode >= 400)
                         {
                             server.DestroySession();
                             NavigateView(NavigationPageType.LOGIN);
@@ -200,6 +200,9 @@ namespace SydeLix.MultiFamily.ViewModels
                     catch (System.Exception e)
                     {
                         L.Error(L.T.APP, e.ToString());
+                        ServerManager.GetInstance().DestroySession();
+                        NavigateView(NavigationPageType.LOGIN);
+                        IsLoading = false;
                         PopupManagerInstance.ShowError();
                     }
                 }
@@ -626,10 +629,10 @@ namespace SydeLix.MultiFamily.ViewModels
         public ICommand ClickProperty => _property ?? (_property = new RelayCommand<object>(PropertyExecute));
         private void PropertyExecute(object args)
         {
-            // CurrentProperty is set to null on the property list page, so this check expects a
-            // property to have been chosen first. Without master authority, IsProperty is reset so
-            // the menu item does not appear selected.
-            if (!BindingSvc.CurrentProperty.IsMasterAuth)
+            // CurrentProperty is set to null on the property list page. Without a chosen property
+            // or without master authority, IsProperty is reset so the menu item does not appear
+            // selected.
+            if (BindingSvc.CurrentProperty?.IsMasterAuth != true)
             {
                 PopupManager.Instance.ShowMessage(Resources.NoAccess, null, PopupType.INFO, PopupBoxButton.CLOSE, null);
                 IsProperty = false;
