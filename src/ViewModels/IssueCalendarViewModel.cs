@@ -75,6 +75,7 @@ namespace SydeLix.MultiFamily.ViewModels
                 // contains the new booking's check-in.
                 SearchUnitDate(UnitDate, result.Checkin);
                 await RequestReservation();
+                Term = $"{UnitDate.ToShortDateStringInvariant()} ~ {UnitDate.AddDays(6).ToShortDateStringInvariant()}";
             }
         }
 
@@ -668,7 +669,7 @@ namespace SydeLix.MultiFamily.ViewModels
             }
         }
 
-        private void ExecuteExcelOutputCommand()
+        private async void ExecuteExcelOutputCommand()
         {
             string path;
             try
@@ -685,9 +686,9 @@ namespace SydeLix.MultiFamily.ViewModels
                 
                 IsBusy = true;
 
-                // The task is started but not awaited, so the finally block clears IsBusy right
-                // away, and exceptions thrown inside the task never reach this catch block.
-                Task.Factory.StartNew(() =>
+                // The export runs on a task and is awaited, so IsBusy stays set until it ends and
+                // a failure inside it reaches the catch block.
+                await Task.Factory.StartNew(() =>
                 {
                     var application = new Microsoft.Office.Interop.Excel.Application();
                     // A constructor never returns null, so this branch cannot run; a failure to
@@ -799,6 +800,7 @@ namespace SydeLix.MultiFamily.ViewModels
             catch (Exception ex)
             {
                 L.Error(L.T.APP, ex.ToString());
+                PopupManagerInstance.ShowError();
             }
             finally
             {
