@@ -216,11 +216,8 @@ namespace SydeLix.MultiFamily.Controls.CustomControl
 
         private void TextBoxEX_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Detaches its own Loaded handler too, so a control that is unloaded and later loaded
-            // again does not get the paste handler or the clear-button hook back.
-            this.Loaded -= TextBoxEX_Loaded;
-            this.Unloaded -= TextBoxEX_Unloaded;
-
+            // The Loaded and Unloaded handlers stay, so a control that is loaded again gets the
+            // paste handler and the clear-button hook back.
             if (_deleteButton != null)
                 _deleteButton.Click -= _deleteButton_Click;
 
