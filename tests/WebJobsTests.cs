@@ -507,7 +507,7 @@ namespace SydeLix.MultiFamily.Tests
                 ServerManager.DeleteInstance();
                 var paging = Sm.GetTenantProhibitCard(hotel.HotelId);
                 Assert.Same(paging, await Task.WhenAny(paging, Task.Delay(10000)));
-                Assert.Equal(2, paging.Result.Item2.Items.Count);
+                Assert.Equal(2, (await paging).Item2.Items.Count);
             }
             finally
             {
